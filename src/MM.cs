@@ -105,7 +105,7 @@ namespace QBWebConnector
         {
             using (MessageForm form = new MessageForm(text, buttons, icon))
             {
-                return form.ShowDialog();
+                return QBWCController.GetController().ShowMessageDialog(form);
             }
         }
 

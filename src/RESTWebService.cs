@@ -450,6 +450,7 @@ namespace QBWebConnector
             m_rest_getInteractiveURLURL = rm.getValue(regKey, "rest_getInteractiveURLURL");
             m_rest_InteractiveRejectedURL = rm.getValue(regKey, "rest_InteractiveRejectedURL");
             m_rest_isInteractiveDoneURL = rm.getValue(regKey, "rest_isInteractiveDoneURL");
+            m_rest_serverVersionURL = rm.getValue(regKey, "rest_serverVersionURL");
             m_rest_clientVersionURL = rm.getValue(regKey, "rest_clientVersionURL");
             m_rest_authenticateURL = rm.getValue(regKey, "rest_authenticateURL");
             m_rest_connectionErrorURL = rm.getValue(regKey, "rest_connectionErrorURL");
@@ -469,6 +470,7 @@ namespace QBWebConnector
             m_rest_getInteractiveURLURL = qwc.rest_getInteractiveURLURL;
             m_rest_InteractiveRejectedURL = qwc.rest_InteractiveRejectedURL;
             m_rest_isInteractiveDoneURL = qwc.rest_isInteractiveDoneURL;
+            m_rest_serverVersionURL = qwc.rest_serverVersionURL;
             m_rest_clientVersionURL = qwc.rest_clientVersionURL;
             m_rest_authenticateURL = qwc.rest_authenticateURL;
             m_rest_connectionErrorURL = qwc.rest_connectionErrorURL;
@@ -507,6 +509,7 @@ namespace QBWebConnector
                 rm.setValue(regKey, "rest_getInteractiveURLURL", m_rest_getInteractiveURLURL);
                 rm.setValue(regKey, "rest_InteractiveRejectedURL", m_rest_InteractiveRejectedURL);
                 rm.setValue(regKey, "rest_isInteractiveDoneURL", m_rest_isInteractiveDoneURL);
+                rm.setValue(regKey, "rest_serverVersionURL", m_rest_serverVersionURL);
                 rm.setValue(regKey, "rest_clientVersionURL", m_rest_clientVersionURL);
                 rm.setValue(regKey, "rest_authenticateURL", m_rest_authenticateURL);
                 rm.setValue(regKey, "rest_connectionErrorURL", m_rest_connectionErrorURL);

@@ -33,14 +33,12 @@ namespace QBWebConnector
         /// </summary>
         public void InitializeRegistry(bool resetDefaults)
         {
-            using (RegistryKey prog = Registry.CurrentUser.CreateSubKey(ProgKeyPath))
-            {
-                if (resetDefaults || prog.GetValue("NotifyWindowOn") == null)
-                    prog.SetValue("NotifyWindowOn", "true");
-                if (resetDefaults || prog.GetValue("UpdateLock") == null)
-                    prog.SetValue("UpdateLock", "false");
-            }
-            Registry.CurrentUser.CreateSubKey(AppsKeyPath).Close();
+            RegistryKey prog = getProgKey();
+            if (resetDefaults || prog.GetValue("NotifyWindowOn") == null)
+                setValue(prog, "NotifyWindowOn", "true");
+            if (resetDefaults || prog.GetValue("UpdateLock") == null)
+                setValue(prog, "UpdateLock", "false");
+            Registry.CurrentUser.CreateSubKey(AppsKeyPath).Flush();
             if (status != null) status("Settings are ready.");
         }
 
@@ -51,11 +49,9 @@ namespace QBWebConnector
 
         public object getProgParameter(string name, object defaultValue)
         {
-            using (RegistryKey prog = Registry.CurrentUser.OpenSubKey(ProgKeyPath))
-            {
-                object value = prog == null ? null : prog.GetValue(name);
-                return value ?? defaultValue;
-            }
+            RegistryKey prog = Registry.CurrentUser.OpenSubKey(ProgKeyPath);
+            object value = prog == null ? null : prog.GetValue(name);
+            return value ?? defaultValue;
         }
 
         public bool getNotifyWindowOn()
@@ -65,10 +61,7 @@ namespace QBWebConnector
 
         public void setUpdateLock(bool locked)
         {
-            using (RegistryKey prog = getProgKey())
-            {
-                prog.SetValue("UpdateLock", locked ? "true" : "false");
-            }
+            setValue(getProgKey(), "UpdateLock", locked ? "true" : "false");
         }
 
         /// <summary>
@@ -78,19 +71,15 @@ namespace QBWebConnector
         public string[] getAppNamesFromRegistry(bool onlyScheduled)
         {
             List<KeyValuePair<long, string>> apps = new List<KeyValuePair<long, string>>();
-            using (RegistryKey appsKey = Registry.CurrentUser.OpenSubKey(AppsKeyPath))
+            RegistryKey appsKey = Registry.CurrentUser.OpenSubKey(AppsKeyPath);
+            if (appsKey == null) return new string[0];
+            foreach (string name in appsKey.GetSubKeyNames())
             {
-                if (appsKey == null) return new string[0];
-                foreach (string name in appsKey.GetSubKeyNames())
-                {
-                    using (RegistryKey app = appsKey.OpenSubKey(name))
-                    {
-                        if (onlyScheduled && !IsTrue(getValue(app, "Enabled"))) continue;
-                        long created;
-                        long.TryParse(getValue(app, "DateOfCreation"), out created);
-                        apps.Add(new KeyValuePair<long, string>(created, getValue(app, "AppUniqueName") ?? name));
-                    }
-                }
+                RegistryKey app = appsKey.OpenSubKey(name);
+                if (onlyScheduled && !IsTrue(getValue(app, "Enabled"))) continue;
+                long created;
+                long.TryParse(getValue(app, "DateOfCreation"), out created);
+                apps.Add(new KeyValuePair<long, string>(created, getValue(app, "AppUniqueName") ?? name));
             }
             apps.Sort((a, b) => a.Key != b.Key ? a.Key.CompareTo(b.Key) : string.CompareOrdinal(a.Value, b.Value));
             return apps.ConvertAll(a => a.Value).ToArray();
@@ -113,11 +102,8 @@ namespace QBWebConnector
             {
                 if (n == 99) break;
                 n++;
-                using (RegistryKey app = getRegKey(name))
-                {
-                    data[n, 0] = name;
-                    data[n, 1] = getValue(app, "NextRun") ?? "0";
-                }
+                data[n, 0] = name;
+                data[n, 1] = getValue(getRegKey(name), "NextRun") ?? "0";
             }
             data[0, 1] = n.ToString();
             return data;
@@ -138,8 +124,8 @@ namespace QBWebConnector
         public RegistryKey createRegKey(string app, string type)
         {
             RegistryKey key = Registry.CurrentUser.CreateSubKey(AppsKeyPath + "\\" + app);
-            key.SetValue("WSType", type);
-            key.SetValue("AppUniqueName", app);
+            setValue(key, "WSType", type);
+            setValue(key, "AppUniqueName", app);
             return key;
         }
 
@@ -156,7 +142,8 @@ namespace QBWebConnector
         }
 
         /// <summary>
-        /// A null value removes the name.
+        /// A null value removes the name. The change is written at once; keys are flushed rather
+        /// than closed, since under Mono closing one handle of a key spoils the others.
         /// </summary>
         public void setValue(RegistryKey key, string name, string value)
         {
@@ -165,6 +152,7 @@ namespace QBWebConnector
                 key.DeleteValue(name, false);
             else
                 key.SetValue(name, value);
+            key.Flush();
         }
 
         private static bool IsTrue(string value)
