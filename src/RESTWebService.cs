@@ -341,6 +341,9 @@ namespace QBWebConnector
 
                     //read service response - return the result to the user interface
                     resp = sr.ReadToEnd().Trim();
+                    // Closing the response frees its connection; without it the third POST waits
+                    // for a free connection until it times out.
+                    res.Close();
                 }
                 catch (WebException webEx)
                 {

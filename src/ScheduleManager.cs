@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Interface.WebService;
 using Interface.SessionManager;
 using System.Data;
 using System.Data.Odbc;
@@ -15,9 +14,16 @@ namespace QBWebConnector
     private RegistryManager rm = new RegistryManager();
     private PasswordManager pwMgr;
     private WebServiceManager wm;
+
+    /// <summary>
+    /// The scheduler the program made; update sessions report the service's wait and minimum
+    /// interval to it.
+    /// </summary>
+    public static ScheduleManager Current { get; private set; }
+
     public ScheduleManager(PasswordManager pm)
     {
-      
+      Current = this;
       this.pwMgr = pm;
       this.wm = new WebServiceManager(this.pwMgr);
       EventManager.ClockTicked += new ClockTickedHandler(Scheduler_Tick);

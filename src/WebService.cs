@@ -210,9 +210,226 @@ namespace QBWebConnector
             return true;
         }
 
+        /// <summary>
+        /// One update session: the service hands out requests, the accounting program answers
+        /// them, the service gets the answers, until it says it is done. Interactive runs (Update
+        /// Selected) show their errors; scheduled runs log them and report them in the row.
+        /// </summary>
         public bool update(bool interactive)
         {
-            throw new NotImplementedException();
+            ISessionManager sm = SessionManager.GetSessionManager();
+            string ticket = null, sessID = null, error = null;
+            WSStatus.Level level = WSStatus.Level.INFO;
+            CompanyFileLock cfl = null;
+            bool locked = false, ok = false;
+            EventManager.OnUpdateStatusChanged(this, uniqueName, false);
+            if (interactive) EventManager.OnUserAttentionNeeded(this, false);
+            Step(0, "Update session with application '" + AppName + "' started.");
+            try
+            {
+                instantiateWebService();
+                Set("AppVersion", serverVersion());
+                string productVersion = typeof(WebService).Assembly.GetName().Version.ToString();
+                string cv = clientVersion(productVersion) ?? "";
+                if (cv.StartsWith("E:"))
+                {
+                    throw new UpdateStopped(cv.Substring(2), WSStatus.Level.ERROR);
+                }
+                if (cv.StartsWith("W:"))
+                {
+                    slog("update()", "Warning from the application: " + cv.Substring(2));
+                    if (interactive && MM.ShowWarning(cv.Substring(2) + "\r\n\r\nContinue the update?", MM.Buttons.OKCancel, MM.Icons.Warning) != System.Windows.Forms.DialogResult.OK)
+                        throw new UpdateStopped("The update was stopped after the application's warning: " + cv.Substring(2), WSStatus.Level.WARNING);
+                }
+                if (cv.StartsWith("O:"))
+                {
+                    RequestedVersion = cv.Substring(2);
+                    string msg = "The application asks for version " + RequestedVersion + " of the Web Connector; this is version " + productVersion + ".";
+                    slog("update()", msg);
+                    if (interactive && !DontRemindVersion &&
+                        MM.ShowInformation(msg + "\r\n\r\nRemind me again next time?", MM.Buttons.YesNo, MM.Icons.INFORMATION) == System.Windows.Forms.DialogResult.No)
+                        DontRemindVersion = true;
+                }
+                Step(10, "Authenticating to application '" + AppName + "'.");
+
+                string[] auth = authenticate(UserName, password);
+                if (auth == null || auth.Length == 0 || string.IsNullOrEmpty(auth[0]))
+                    throw new UpdateStopped("The application did not authenticate the Web Connector.", WSStatus.Level.ERROR);
+                ticket = auth[0];
+                string answer = auth.Length > 1 ? auth[1] ?? "" : "";
+                if (auth.Length > 2 && !string.IsNullOrEmpty(auth[2]) && ScheduleManager.Current != null)
+                    ScheduleManager.Current.placeHoldOnScheduledUpdate(uniqueName, Convert.ToInt32(auth[2]));
+                else if (auth.Length > 2 && !string.IsNullOrEmpty(auth[2]))
+                    SecondsToWait = auth[2];
+                if (auth.Length > 3 && !string.IsNullOrEmpty(auth[3]))
+                {
+                    MinInterval = auth[3];
+                    if (ScheduleManager.Current != null) ScheduleManager.Current.validateRunEveryNSeconds(uniqueName, interactive);
+                }
+                switch (answer)
+                {
+                    case "nvu":
+                        throw new UpdateStopped("The application refused the user name or password. Type the password again.", WSStatus.Level.ERROR);
+                    case "none":
+                        throw new UpdateStopped("No data exchange required", WSStatus.Level.INFO);
+                    case "busy":
+                        throw new UpdateStopped("The application is busy; it asks to be updated later.", WSStatus.Level.WARNING);
+                }
+
+                // The accounting program, on the company file the application named ("" is the
+                // one open now); on failure the application may name another one.
+                string cfn = answer;
+                while (sessID == null)
+                {
+                    try
+                    {
+                        sessID = OpenSession(sm, cfn);
+                    }
+                    catch (Exception e)
+                    {
+                        string hresult = "0x" + e.HResult.ToString("X8");
+                        slog("update()", "Could not open a session with the accounting program: " + hresult + " " + e.Message);
+                        string next = connectionError(ticket, hresult, e.Message);
+                        if (next == null || next == "done")
+                            throw new UpdateStopped("The accounting program could not be reached: " + e.Message, WSStatus.Level.ERROR);
+                        cfn = next;
+                    }
+                }
+
+                cfl = new CompanyFileLock(sessID, OwnerID, QBType);
+                if (!cfl.lockFile(sessID))
+                    throw new UpdateStopped("The company file is being updated from another machine. Try again later.", WSStatus.Level.WARNING);
+                locked = true;
+                Step(20, "Reading the company file.");
+
+                IXMLHandler h = XMLHandlerFactory.GetHandler(QBType);
+                string ver = sm.GetMaxQBXMLVersion(sessID);
+                string hcp = sm.ProcessRequest(sessID, h.buildHCPRequestXML(ver, OwnerID));
+                string country = "US";
+                try
+                {
+                    System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+                    doc.LoadXml(hcp);
+                    System.Xml.XmlNode node = doc.SelectSingleNode("//HostRet/Country");
+                    if (node != null && node.InnerText.Trim() != "") country = node.InnerText.Trim();
+                }
+                catch (System.Xml.XmlException)
+                {
+                }
+                int[] vers = { 0, 0 };
+                string[] parts = ver.Split('.');
+                vers[0] = Convert.ToInt32(parts[0]);
+                if (parts.Length > 1) vers[1] = Convert.ToInt32(parts[1]);
+                h.processHCPResponseXML(hcp, country, ref vers);
+                string fileID = h.ParseCompanyQueryRsXMLGetDExt(hcp, OwnerID, "FileID");
+                if (fileID != FileID)
+                    throw new UpdateStopped("The company file open in the accounting program is not the one this application was registered with (its FileID differs).", WSStatus.Level.ERROR);
+                CompanyFile = sm.GetCurrentCompanyFileName(sessID);
+
+                bool first = true;
+                while (true)
+                {
+                    string request = sendRequestXML(ticket, first ? hcp : "", CompanyFile, country, vers[0], vers[1]);
+                    first = false;
+                    if (string.IsNullOrEmpty(request))
+                    {
+                        string last = getLastError(ticket) ?? "";
+                        if (last != "Interactive mode")
+                            throw new UpdateStopped(last == "" ? "The application sent no request." : last, WSStatus.Level.ERROR);
+                        if (!interactive)
+                        {
+                            interactiveRejected(ticket, "The update was started by the scheduler; nobody is there to take part.");
+                            throw new UpdateStopped("The application asked for interactive mode during a scheduled update.", WSStatus.Level.WARNING);
+                        }
+                        URLHandler.LaunchBrowser(getInteractiveURL(ticket, sessID));
+                        while (isInteractiveDone(ticket) != "Done")
+                            System.Threading.Thread.Sleep(1000);
+                        break;
+                    }
+                    string response = "", hr = "", message = "";
+                    try
+                    {
+                        response = sm.ProcessRequest(sessID, request);
+                    }
+                    catch (Exception e)
+                    {
+                        hr = "0x" + e.HResult.ToString("X8");
+                        message = e.Message;
+                    }
+                    int percent = receiveResponseXML(ticket, response, hr, message);
+                    UpdateStatus = percent;
+                    if (percent < 0)
+                        throw new UpdateStopped(getLastError(ticket), WSStatus.Level.ERROR);
+                    Step(20 + Math.Min(percent, 100) * 8 / 10, "Application '" + AppName + "' is " + percent + "% done.");
+                    if (percent >= 100) break;
+                }
+                ok = true;
+            }
+            catch (UpdateStopped stop)
+            {
+                error = stop.Message;
+                level = stop.Level;
+                ok = level == WSStatus.Level.INFO;
+            }
+            catch (Exception e)
+            {
+                error = e.Message;
+                level = WSStatus.Level.ERROR;
+            }
+            finally
+            {
+                if (locked) cfl.unlockFile();
+                if (sessID != null) sm.EndSession(sessID);
+            }
+
+            string closing = null;
+            if (ticket != null)
+            {
+                try
+                {
+                    closing = closeConnection(ticket);
+                }
+                catch (Exception e)
+                {
+                    error = error ?? e.Message;
+                    level = WSStatus.Level.ERROR;
+                    ok = false;
+                }
+            }
+            Slr = string.IsNullOrEmpty(closing) ? (error ?? "Update completed") : closing;
+            Llr = error == null ? "The update with application '" + AppName + "' completed." : error;
+            MsgSeverity = level;
+            slog("update()", "Update of '" + AppName + "' ended: " + Slr + (error != null ? " (" + error + ")" : ""));
+            if (error != null && level != WSStatus.Level.INFO)
+            {
+                global::Logger.QBWCLogger.Instance.LogError(1000 + (int)MM.ErrorCodes.UpdateError, error, "update");
+                if (interactive) MM.ShowError(error, MM.Buttons.OK, MM.Icons.Error);
+                else EventManager.OnUserAttentionNeeded(this, true);
+            }
+            EventManager.OnStatusChanged(this, uniqueName, Slr, Llr, level);
+            Step(100, "Update session with application '" + AppName + "' has ended.");
+            EventManager.OnUpdateStatusChanged(this, uniqueName, true);
+            return ok;
+        }
+
+        private void Step(int percent, string text)
+        {
+            slog("update()", text);
+            EventManager.OnProgressChanged(this, uniqueName, percent, -1);
+            lblstatus(text);
+        }
+
+        /// <summary>
+        /// Ends an update session early, with the result to report.
+        /// </summary>
+        private class UpdateStopped : Exception
+        {
+            public readonly WSStatus.Level Level;
+
+            public UpdateStopped(string message, WSStatus.Level level) : base(message)
+            {
+                Level = level;
+            }
         }
 
         /// <summary>

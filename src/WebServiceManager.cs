@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using System.Windows.Forms;
 
 namespace QBWebConnector
@@ -14,6 +15,7 @@ namespace QBWebConnector
         private static readonly object sync = new object();
         private static IWebService lastUpdateWS;
         private static bool lastUpdateSuccess;
+        private static bool updating;
 
         private RegistryManager rm = new RegistryManager();
         private PasswordManager pwMgr;
@@ -138,6 +140,62 @@ namespace QBWebConnector
             pwMgr.setPassword(app, password);
             IWebService ws = GetWS(app);
             if (ws != null) ws.Password = password;
+        }
+
+        /// <summary>
+        /// Updates the named service, or (name null) every service whose UpdateMe is set, on a
+        /// worker thread that holds the update lock. Returns the thread, or null when an update
+        /// is already running.
+        /// </summary>
+        public Thread Update(string name, bool interactive)
+        {
+            lock (sync)
+            {
+                if (updating)
+                {
+                    Logger.getLogger().log("Update()", "An update is already running; " + (name ?? "the selected applications") + " not started.");
+                    return null;
+                }
+                updating = true;
+            }
+            List<IWebService> chosen = new List<IWebService>();
+            lock (sync)
+            {
+                foreach (IWebService ws in services.Values)
+                {
+                    if (name == null ? ws.UpdateMe : ws.AppUniqueName == name) chosen.Add(ws);
+                }
+            }
+            Thread worker = new Thread(() =>
+            {
+                try
+                {
+                    rm.setUpdateLock(true);
+                    for (int i = 0; i < chosen.Count; i++)
+                    {
+                        IWebService ws = chosen[i];
+                        EventManager.OnTotalProgressChanged(this, ws.AppUniqueName, i * 100 / chosen.Count, -1);
+                        if (pwMgr != null) ws.Password = pwMgr.getPassword(ws.AppUniqueName, false);
+                        bool success = ws.update(interactive);
+                        lastUpdateWS = ws;
+                        lastUpdateSuccess = success;
+                    }
+                }
+                catch (Exception e)
+                {
+                    global::Logger.QBWCLogger.Instance.LogError(0, "Update failed: " + e, "Update");
+                    lastUpdateSuccess = false;
+                }
+                finally
+                {
+                    rm.setUpdateLock(false);
+                    lock (sync) updating = false;
+                    EventManager.OnTotalProgressChanged(this, name, 100, -1);
+                }
+            });
+            worker.IsBackground = true;
+            worker.Start();
+            return worker;
         }
 
         public void SaveAll()

@@ -1,0 +1,151 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using QBWebConnector;
+using StubWebApp;
+using Xunit;
+
+namespace QBWebConnector.Tests
+{
+    public class UpdateTests
+    {
+        const string Owner = "{57F3B9B1-86F1-4fcc-B1EE-566DE1813D20}";
+        const string Query = "<?xml version=\"1.0\"?><?qbxml version=\"13.0\"?><QBXML><QBXMLMsgsRq onError=\"stopOnError\"><CustomerQueryRq requestID=\"7\"/></QBXMLMsgsRq></QBXML>";
+
+        /// <summary>
+        /// A registered application served by the stand-in web application, on a company file of
+        /// the stand-in accounting program; removed at the end.
+        /// </summary>
+        sealed class Session : IDisposable
+        {
+            public readonly TestForm Form = new TestForm();
+            public readonly CompanyFile Company = new CompanyFile();
+            public readonly WebApplication App;
+            public readonly WebServiceManager Wm = new WebServiceManager(new PasswordManager("QBWebConnector", "2.3"));
+            public readonly string Name = "Update-" + Guid.NewGuid();
+
+            public Session(string style)
+            {
+                TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                App = new WebApplication(port);
+                App.Requests.Add(Query);
+                App.Requests.Add(Query.Replace("7", "8"));
+                Environment.SetEnvironmentVariable("QBWC_STUB_OPEN_COMPANY", Company.Path);
+                string where = "";
+                if (style == "REST")
+                    foreach (string u in QWCReader.RestURLs) where += "<" + u + ">http://127.0.0.1:" + port + "/rest/" + u.Substring(5, u.Length - 8) + "</" + u + ">";
+                else
+                    where = "<AppURL>http://127.0.0.1:" + port + "/soap</AppURL><Style>" + style + "</Style>";
+                Assert.True(Wm.ReadQWC(Form.WriteQWC(TestForm.Basic(Name, where))));
+                Wm.SetPassword(Name, "secret");
+            }
+
+            public IWebService WS { get { return Wm.GetWS(Name); } }
+
+            public bool Update()
+            {
+                Wm.Update(Name, false).Join();
+                Assert.Same(WS, Wm.LastUpdateWS);
+                return Wm.LastUpdateSuccess;
+            }
+
+            public void Dispose()
+            {
+                Wm.RemoveApp(Name);
+                App.Dispose();
+                Company.Dispose();
+                Form.Dispose();
+            }
+        }
+
+        [Theory]
+        [InlineData("Document")]
+        [InlineData("DocWrapped")]
+        [InlineData("RPC")]
+        [InlineData("REST")]
+        public void UpdateExchangesEveryRequestWithTheAccountingProgram(string style)
+        {
+            using (Session s = new Session(style))
+            {
+                Assert.True(s.Update());
+                Assert.Equal("OK: 2 of 2 requests answered", s.WS.Slr);
+                Assert.Equal(WSStatus.Level.INFO, s.WS.MsgSeverity);
+                Assert.Equal(100, s.WS.UpdateStatus);
+                Assert.Equal("Stand-in web application 1.0", s.WS.AppVersion);
+                Assert.Contains("<CustomerQueryRs requestID=\"8\" statusCode=\"0\"", s.App.Responses[1]);
+                var send = s.App.Received.Find(c => c.Key == "sendRequestXML").Value;
+                Assert.Contains("<CompanyName>Rock Castle</CompanyName>", send["strHCPResponse"]);
+                Assert.Equal("13", send["qbXMLMajorVers"]);
+                Assert.Equal(s.Company.Path, send["strCompanyFileName"]);
+                Assert.Contains("Value=\"UNLOCKED:", s.Company.Text);
+                Assert.Empty(s.Form.Messages);
+            }
+        }
+
+        [Fact]
+        public void RefusedPasswordNothingToDoAndTheServicesWaitAndMinimum()
+        {
+            using (Session s = new Session("DocWrapped"))
+            {
+                s.Wm.SetPassword(s.Name, "wrong");
+                Assert.False(s.Update());
+                Assert.Contains("refused the user name or password", s.WS.Llr);
+                Assert.Equal(WSStatus.Level.ERROR, s.WS.MsgSeverity);
+                Assert.DoesNotContain(s.App.Received, c => c.Key == "sendRequestXML");
+
+                s.Wm.SetPassword(s.Name, "secret");
+                s.App.Requests.Clear();
+                s.App.SecondsToWait = "120";
+                s.App.MinInterval = "900";
+                Assert.True(s.Update());
+                Assert.Equal("No data exchange required", s.WS.Llr);
+                Assert.Equal("120", s.WS.SecondsToWait);
+                Assert.Equal("900", s.WS.MinInterval);
+            }
+        }
+
+        [Fact]
+        public void FailedRequestFailedConnectionLockedOrForeignCompanyFileEndTheRun()
+        {
+            using (Session s = new Session("Document"))
+            {
+                s.App.Requests[1] = new QBXMLHandler().BuildDataExtModRqXML("13.0", Owner, "Missing", "x");
+                Assert.False(s.Update());
+                Assert.Contains("Request 2 failed", s.WS.Llr);
+                Assert.Equal(-1, s.WS.UpdateStatus);
+
+                s.App.CompanyFile = "/nowhere/company.xml";
+                Assert.False(s.Update());
+                Assert.Contains(s.App.Received, c => c.Key == "connectionError" && c.Value["message"].Contains("/nowhere/company.xml"));
+                Assert.Contains("could not be reached", s.WS.Llr);
+                s.App.CompanyFile = "";
+
+                string text = s.Company.Text;
+                System.IO.File.WriteAllText(s.Company.Path, text.Replace("Value=\"UNLOCKED:" + Environment.MachineName + "\"", "Value=\"LOCKED:OTHERPC:1\""));
+                Assert.False(s.Update());
+                Assert.Contains("another machine", s.WS.Llr);
+                Assert.Equal(WSStatus.Level.WARNING, s.WS.MsgSeverity);
+
+                System.IO.File.WriteAllText(s.Company.Path, text.Replace("{90A44FB5-33D9-4815-AC85-BC87A7E7D1EB}", "{OTHER}"));
+                Assert.False(s.Update());
+                Assert.Contains("FileID differs", s.WS.Llr);
+                Assert.Contains("Value=\"UNLOCKED:", s.Company.Text);
+            }
+        }
+
+        [Fact]
+        public void ScheduledRunRejectsInteractiveMode()
+        {
+            using (Session s = new Session("RPC"))
+            {
+                s.App.Interactive = true;
+                Assert.False(s.Update());
+                Assert.Contains(s.App.Received, c => c.Key == "interactiveRejected");
+                Assert.DoesNotContain(s.App.Received, c => c.Key == "getInteractiveURL");
+            }
+        }
+    }
+}
