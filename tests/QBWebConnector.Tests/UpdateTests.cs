@@ -10,56 +10,6 @@ namespace QBWebConnector.Tests
     public class UpdateTests
     {
         const string Owner = "{57F3B9B1-86F1-4fcc-B1EE-566DE1813D20}";
-        const string Query = "<?xml version=\"1.0\"?><?qbxml version=\"13.0\"?><QBXML><QBXMLMsgsRq onError=\"stopOnError\"><CustomerQueryRq requestID=\"7\"/></QBXMLMsgsRq></QBXML>";
-
-        /// <summary>
-        /// A registered application served by the stand-in web application, on a company file of
-        /// the stand-in accounting program; removed at the end.
-        /// </summary>
-        sealed class Session : IDisposable
-        {
-            public readonly TestForm Form = new TestForm();
-            public readonly CompanyFile Company = new CompanyFile();
-            public readonly WebApplication App;
-            public readonly WebServiceManager Wm = new WebServiceManager(new PasswordManager("QBWebConnector", "2.3"));
-            public readonly string Name = "Update-" + Guid.NewGuid();
-
-            public Session(string style)
-            {
-                TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-                App = new WebApplication(port);
-                App.Requests.Add(Query);
-                App.Requests.Add(Query.Replace("7", "8"));
-                Environment.SetEnvironmentVariable("QBWC_STUB_OPEN_COMPANY", Company.Path);
-                string where = "";
-                if (style == "REST")
-                    foreach (string u in QWCReader.RestURLs) where += "<" + u + ">http://127.0.0.1:" + port + "/rest/" + u.Substring(5, u.Length - 8) + "</" + u + ">";
-                else
-                    where = "<AppURL>http://127.0.0.1:" + port + "/soap</AppURL><Style>" + style + "</Style>";
-                Assert.True(Wm.ReadQWC(Form.WriteQWC(TestForm.Basic(Name, where))));
-                Wm.SetPassword(Name, "secret");
-            }
-
-            public IWebService WS { get { return Wm.GetWS(Name); } }
-
-            public bool Update()
-            {
-                Wm.Update(Name, false).Join();
-                Assert.Same(WS, Wm.LastUpdateWS);
-                return Wm.LastUpdateSuccess;
-            }
-
-            public void Dispose()
-            {
-                Wm.RemoveApp(Name);
-                App.Dispose();
-                Company.Dispose();
-                Form.Dispose();
-            }
-        }
 
         [Theory]
         [InlineData("Document")]
@@ -90,6 +40,7 @@ namespace QBWebConnector.Tests
         {
             using (Session s = new Session("DocWrapped"))
             {
+                Session.StartScheduler();
                 s.Wm.SetPassword(s.Name, "wrong");
                 Assert.False(s.Update());
                 Assert.Contains("refused the user name or password", s.WS.Llr);
@@ -102,7 +53,8 @@ namespace QBWebConnector.Tests
                 s.App.MinInterval = "900";
                 Assert.True(s.Update());
                 Assert.Equal("No data exchange required", s.WS.Llr);
-                Assert.Equal("120", s.WS.SecondsToWait);
+                // The scheduler holds the next run back by the seconds the service asked for.
+                Assert.InRange(Convert.ToInt32(s.WS.NextRun) - UtilityManager.secondSinceEpoc(DateTime.Now), 110, 120);
                 Assert.Equal("900", s.WS.MinInterval);
             }
         }
