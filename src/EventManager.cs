@@ -154,10 +154,5 @@ namespace QBWebConnector
         {
             UpdateStatusChanged?.Invoke(sender, appName, status);
         }
-
-        public static void OnExitQBWC(object sender)
-        {
-            ExitQBWC?.Invoke(sender);
-        }
     }
 }

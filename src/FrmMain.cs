@@ -4,8 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using System.IO;
-using QBWCUtil;
-using QBWebConnector.Interface.SessionManager;
 
 
 namespace QBWebConnector

@@ -7,7 +7,6 @@ using QBWebConnector;
 using System.Security.Cryptography;
 using System.Text;
 using QBWC;
-using QBWCCOMLib;
 using System.Reflection;
 using System.Threading;
 using System.Windows;
@@ -183,6 +182,7 @@ namespace QBWebConnector
 			
 			wm = new WebServiceManager(pwMgr);
 			controller = QBWCController.GetController();
+			controller.setForm(this);
             
             InitializeComponent();
             CustomInitializeComponent();
@@ -199,7 +199,7 @@ namespace QBWebConnector
 			PresetMenuItems();
 			if (args != null && args.Length > 0)
             {
-                Logger.Logger.getLogger().log("WebConnectorWPF()", "ProcessArgs(): " + "Args Length = " + args.Length + " String: " + args);
+                Logger.getLogger().log("WebConnectorWPF()", "ProcessArgs(): " + "Args Length = " + args.Length + " String: " + args);
             }
 			this.ProcessArgs(args);  
 		}
@@ -281,13 +281,13 @@ namespace QBWebConnector
             try
             {
             
-                Logger.Logger.getLogger().log("Stopped FlexConnector successfully.");
+                Logger.getLogger().log("Stopped FlexConnector successfully.");
             }
             catch (Exception e)
             {
                 QBWCLogger.Instance.LogError(0, "Error FlexConnector: \n" + e, "StopFlexConnector", "c:\\QBWC_syncfusion\\QBWebConnector\\image\\tools\\QBWebConnector\\QBWebConnector\\QBWebConnector.xaml.cs", 448);
-                Logger.Logger.getLogger().log("StopFlexConnector", e.Message);
-                Logger.Logger.getLogger().log("StopFlexConnector", e.StackTrace);
+                Logger.getLogger().log("StopFlexConnector", e.Message);
+                Logger.getLogger().log("StopFlexConnector", e.StackTrace);
             }
            
         }
@@ -310,7 +310,7 @@ namespace QBWebConnector
         {
             if (args != null && args.Length > 0)
             {
-                Logger.Logger.getLogger().log("StartQBWC()", "ProcessArgs(): " + "Args Length = " + args.Length + " String: " + args);
+                Logger.getLogger().log("StartQBWC()", "ProcessArgs(): " + "Args Length = " + args.Length + " String: " + args);
             }
 
             this.ProcessArgs(args);
@@ -913,7 +913,7 @@ namespace QBWebConnector
         }
         private void menuItem6_Click(object sender, EventArgs e)
         {
-            Logger.Logger.getLogger().clearLog();
+            Logger.getLogger().clearLog();
             lblstatus.Text = "Log file has been cleared.";
         }
 
@@ -968,7 +968,7 @@ namespace QBWebConnector
         }
         private void menuItem_ClearLog_Click(object sender, EventArgs e)
         {
-            Logger.Logger.getLogger().clearLog();
+            Logger.getLogger().clearLog();
             lblstatus.Text = "Log file has been cleared.";
         }
         private void menuItem_Exit_Click(object sender, EventArgs e)
@@ -1494,7 +1494,7 @@ namespace QBWebConnector
         }
         private void btnViewLog_Click(object sender, EventArgs e)
         {
-            Logger.Logger.getLogger().viewLog();
+            Logger.getLogger().viewLog();
         }
         //  Data event handler code
 
@@ -1526,7 +1526,7 @@ namespace QBWebConnector
             title = title + "\n" + System.DateTime.Now.ToLongDateString() 
                 + " at " + System.DateTime.Now.ToLongTimeString();
             
-            Logger.Logger.getLogger().log("QBWebConnector_Load()", "\n" + title);
+            Logger.getLogger().log("QBWebConnector_Load()", "\n" + title);
 
             lblstatus.Text = title;
             
@@ -1541,7 +1541,7 @@ namespace QBWebConnector
                 ShowWindow(false);
             }
             
-            Logger.Logger.getLogger().log("QBWebConnector_Load()", "QBWC Form Loaded");        
+            Logger.getLogger().log("QBWebConnector_Load()", "QBWC Form Loaded");        
         }
 
         /// <summary>
@@ -1964,7 +1964,7 @@ namespace QBWebConnector
         /// </summary>
         public void slog(string method, string logText)
         {
-            Logger.Logger.getLogger().log(method, logText);
+            Logger.getLogger().log(method, logText);
 
             if (logText.Length > 300)
             {

@@ -33,13 +33,21 @@ namespace QBWebConnector
         /// </summary>
         public void InitializeRegistry(bool resetDefaults)
         {
-            RegistryKey prog = getProgKey();
-            if (resetDefaults || prog.GetValue("NotifyWindowOn") == null)
-                setValue(prog, "NotifyWindowOn", "true");
-            if (resetDefaults || prog.GetValue("UpdateLock") == null)
-                setValue(prog, "UpdateLock", "false");
-            Registry.CurrentUser.CreateSubKey(AppsKeyPath).Flush();
-            if (status != null) status("Settings are ready.");
+            try
+            {
+                RegistryKey prog = getProgKey();
+                if (resetDefaults || prog.GetValue("NotifyWindowOn") == null)
+                    setValue(prog, "NotifyWindowOn", "true");
+                if (resetDefaults || prog.GetValue("UpdateLock") == null)
+                    setValue(prog, "UpdateLock", "false");
+                Registry.CurrentUser.CreateSubKey(AppsKeyPath).Flush();
+            }
+            catch (Exception e)
+            {
+                string msg = "The settings could not be prepared: " + e.Message;
+                global::Logger.QBWCLogger.Instance.LogError(0, msg, "InitializeRegistry");
+                if (status != null) status(msg);
+            }
         }
 
         internal RegistryKey getProgKey()
