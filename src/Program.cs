@@ -74,6 +74,9 @@ namespace QBWebConnector
             RemotingServices.Marshal(listener, "QBWCStartup", typeof(StartupListener));
             rm.setValue(rm.getProgKey(), "QBWCStartup", UtilityManager.GetRemotingChannel().GetUrlsForUri("QBWCStartup")[0]);
 
+            // Other programs open sessions with the accounting program through this one.
+            SessionManager.GetSessionManager();
+
             frm.OnStartUp(frm, new StartUpEventArgs(true, args));
             app.Run();
 
