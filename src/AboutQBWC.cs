@@ -10,7 +10,7 @@ namespace QBWebConnector
     {
         public AboutQBWC()
         {
-            Text = "About QuickBooks Web Connector";
+            Text = "About the Web Connector";
             FormBorderStyle = FormBorderStyle.FixedDialog;
             StartPosition = FormStartPosition.CenterScreen;
             MinimizeBox = false;
@@ -18,7 +18,7 @@ namespace QBWebConnector
             ClientSize = new Size(320, 120);
             Label label = new Label
             {
-                Text = "QuickBooks Web Connector\r\nVersion " + typeof(AboutQBWC).Assembly.GetName().Version,
+                Text = "Web Connector\r\nVersion " + typeof(AboutQBWC).Assembly.GetName().Version,
                 Location = new Point(12, 12),
                 Size = new Size(296, 60)
             };

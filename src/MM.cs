@@ -116,7 +116,7 @@ namespace QBWebConnector
         {
             public MessageForm(string text, Buttons buttons, Icons icon)
             {
-                Text = "QuickBooks Web Connector";
+                Text = "Web Connector";
                 FormBorderStyle = FormBorderStyle.FixedDialog;
                 StartPosition = FormStartPosition.CenterScreen;
                 MinimizeBox = false;
