@@ -257,10 +257,13 @@ namespace QBWebConnector
                     throw new UpdateStopped("The application did not authenticate the Web Connector.", WSStatus.Level.ERROR);
                 ticket = auth[0];
                 string answer = auth.Length > 1 ? auth[1] ?? "" : "";
-                if (auth.Length > 2 && !string.IsNullOrEmpty(auth[2]) && ScheduleManager.Current != null)
-                    ScheduleManager.Current.placeHoldOnScheduledUpdate(uniqueName, Convert.ToInt32(auth[2]));
-                else if (auth.Length > 2 && !string.IsNullOrEmpty(auth[2]))
-                    SecondsToWait = auth[2];
+                if (auth.Length > 2 && !string.IsNullOrEmpty(auth[2]))
+                {
+                    if (ScheduleManager.Current != null)
+                        ScheduleManager.Current.placeHoldOnScheduledUpdate(uniqueName, Convert.ToInt32(auth[2]));
+                    else
+                        SecondsToWait = auth[2];
+                }
                 if (auth.Length > 3 && !string.IsNullOrEmpty(auth[3]))
                 {
                     MinInterval = auth[3];

@@ -1,8 +1,5 @@
 using System;
-using System.Net;
-using System.Net.Sockets;
 using QBWebConnector;
-using StubWebApp;
 using Xunit;
 
 namespace QBWebConnector.Tests
