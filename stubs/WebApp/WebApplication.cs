@@ -218,7 +218,7 @@ namespace StubWebApp
                 case "authenticate":
                     List<string> auth = new List<string> { ticket };
                     if (Arg("strUserName") != User || Arg("strPassword") != Password) auth.Add("nvu");
-                    else auth.Add(Requests.Count == 0 && !Interactive ? "none" : CompanyFile);
+                    else auth.Add(next >= Requests.Count && !Interactive ? "none" : CompanyFile);
                     if (SecondsToWait != null || MinInterval != null) auth.Add(SecondsToWait ?? "");
                     if (MinInterval != null) auth.Add(MinInterval);
                     return auth.ToArray();
