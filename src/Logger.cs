@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 
 namespace QBWebConnector
@@ -94,14 +93,7 @@ namespace QBWebConnector
         /// </summary>
         public void viewLog()
         {
-            try
-            {
-                Process.Start(new ProcessStartInfo(LogFileName) { UseShellExecute = true });
-            }
-            catch (Exception e)
-            {
-                log("viewLog()", e.Message);
-            }
+            URLHandler.LaunchBrowser(LogFileName);
         }
 
         private void write(string line)

@@ -26,49 +26,41 @@ namespace QBWebConnector
         public string getPassword(string app, bool throwOnError)
         {
             RegistryKey key = Registry.CurrentUser.OpenSubKey(keyPath);
+            string stored = key == null ? null : key.GetValue(app) as string;
+            if (string.IsNullOrEmpty(stored)) return "";
+            try
             {
-                string stored = key == null ? null : key.GetValue(app) as string;
-                if (string.IsNullOrEmpty(stored)) return "";
-                try
-                {
-                    return Encoding.UTF8.GetString(Decrypt(Convert.FromBase64String(stored), MasterKey(key)));
-                }
-                catch (Exception e)
-                {
-                    if (throwOnError) throw new CryptographicException("The stored password of '" + app + "' cannot be read; type it again.", e);
-                    return "";
-                }
+                return Encoding.UTF8.GetString(Decrypt(Convert.FromBase64String(stored), MasterKey(key)));
+            }
+            catch (Exception e)
+            {
+                if (throwOnError) throw new CryptographicException("The stored password of '" + app + "' cannot be read; type it again.", e);
+                return "";
             }
         }
 
         public void setPassword(string app, string password)
         {
             RegistryKey key = Registry.CurrentUser.CreateSubKey(keyPath);
-            {
-                key.SetValue(app, Convert.ToBase64String(Encrypt(Encoding.UTF8.GetBytes(password), MasterKey(key))));
-                key.Flush();
-            }
+            key.SetValue(app, Convert.ToBase64String(Encrypt(Encoding.UTF8.GetBytes(password), MasterKey(key))));
+            key.Flush();
         }
 
         public void removePassword(string app)
         {
             RegistryKey key = Registry.CurrentUser.OpenSubKey(keyPath, true);
-            {
-                if (key != null) { key.DeleteValue(app, false); key.Flush(); }
-            }
+            if (key != null) { key.DeleteValue(app, false); key.Flush(); }
         }
 
         public void clearAllStoredPasswords()
         {
             RegistryKey key = Registry.CurrentUser.OpenSubKey(keyPath, true);
+            if (key == null) return;
+            foreach (string app in key.GetValueNames())
             {
-                if (key == null) return;
-                foreach (string app in key.GetValueNames())
-                {
-                    if (app != "MK") key.DeleteValue(app);
-                }
-                key.Flush();
+                if (app != "MK") key.DeleteValue(app);
             }
+            key.Flush();
         }
 
         /// <summary>
@@ -77,18 +69,16 @@ namespace QBWebConnector
         public void changeMK()
         {
             RegistryKey key = Registry.CurrentUser.CreateSubKey(keyPath);
+            byte[] oldKey = MasterKey(key);
+            byte[] newKey = NewKey();
+            foreach (string app in key.GetValueNames())
             {
-                byte[] oldKey = MasterKey(key);
-                byte[] newKey = NewKey();
-                foreach (string app in key.GetValueNames())
-                {
-                    if (app == "MK") continue;
-                    byte[] plain = Decrypt(Convert.FromBase64String((string)key.GetValue(app)), oldKey);
-                    key.SetValue(app, Convert.ToBase64String(Encrypt(plain, newKey)));
-                }
-                key.SetValue("MK", Convert.ToBase64String(ProtectedData.Protect(newKey, null, DataProtectionScope.CurrentUser)));
-                key.Flush();
+                if (app == "MK") continue;
+                byte[] plain = Decrypt(Convert.FromBase64String((string)key.GetValue(app)), oldKey);
+                key.SetValue(app, Convert.ToBase64String(Encrypt(plain, newKey)));
             }
+            StoreMasterKey(key, newKey);
+            key.Flush();
         }
 
         private static byte[] MasterKey(RegistryKey key)
@@ -96,8 +86,13 @@ namespace QBWebConnector
             string stored = key == null ? null : key.GetValue("MK") as string;
             if (stored != null) return ProtectedData.Unprotect(Convert.FromBase64String(stored), null, DataProtectionScope.CurrentUser);
             byte[] mk = NewKey();
-            if (key != null) key.SetValue("MK", Convert.ToBase64String(ProtectedData.Protect(mk, null, DataProtectionScope.CurrentUser)));
+            if (key != null) StoreMasterKey(key, mk);
             return mk;
+        }
+
+        private static void StoreMasterKey(RegistryKey key, byte[] mk)
+        {
+            key.SetValue("MK", Convert.ToBase64String(ProtectedData.Protect(mk, null, DataProtectionScope.CurrentUser)));
         }
 
         private static byte[] NewKey()

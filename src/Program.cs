@@ -50,7 +50,8 @@ namespace QBWebConnector
         {
             // A later launch hands its arguments to the running instance and ends.
             UtilityManager.GetRemotingChannel();
-            string url = new RegistryManager().getProgParameter("QBWCStartup", null) as string;
+            RegistryManager rm = new RegistryManager();
+            string url = rm.getProgParameter("QBWCStartup", null) as string;
             if (url != null)
             {
                 try
@@ -68,7 +69,6 @@ namespace QBWebConnector
             app.ShutdownMode = System.Windows.ShutdownMode.OnExplicitShutdown;
             FrmMain frm = new FrmMain();
 
-            RegistryManager rm = new RegistryManager();
             rm.InitializeRegistry(false);
             StartupListener listener = new StartupListener(frm);
             RemotingServices.Marshal(listener, "QBWCStartup", typeof(StartupListener));

@@ -418,8 +418,7 @@ namespace QBWebConnector
         private void Step(int percent, string text)
         {
             slog("update()", text);
-            EventManager.OnProgressChanged(this, uniqueName, percent, -1);
-            lblstatus(text);
+            ShowProgress(percent, text, true);
         }
 
         /// <summary>

@@ -149,6 +149,7 @@ namespace QBWebConnector
         /// </summary>
         public Thread Update(string name, bool interactive)
         {
+            List<IWebService> chosen = new List<IWebService>();
             lock (sync)
             {
                 if (updating)
@@ -157,10 +158,6 @@ namespace QBWebConnector
                     return null;
                 }
                 updating = true;
-            }
-            List<IWebService> chosen = new List<IWebService>();
-            lock (sync)
-            {
                 foreach (IWebService ws in services.Values)
                 {
                     if (name == null ? ws.UpdateMe : ws.AppUniqueName == name) chosen.Add(ws);
