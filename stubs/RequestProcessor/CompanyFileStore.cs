@@ -8,6 +8,7 @@
 //   QBWC_STUB_COUNTRY            the program's country edition (default US)
 //   QBWC_STUB_POS_SERVERS        the servers document the point-of-sale processor returns
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Xml;
@@ -185,6 +186,36 @@ namespace Interop.QBXMLRP2
             e.SetAttribute("Name", name);
             company.DocumentElement.AppendChild(e);
             return e;
+        }
+    }
+
+    /// <summary>
+    /// A request processor's open sessions: each ticket and the company file it opened.
+    /// </summary>
+    internal sealed class SessionTable
+    {
+        private readonly Dictionary<string, string> sessions = new Dictionary<string, string>();
+
+        public string Begin(string companyFile)
+        {
+            string path = CompanyFileStore.Open(companyFile);
+            string ticket = Guid.NewGuid().ToString("B");
+            sessions[ticket] = path;
+            return ticket;
+        }
+
+        public string Path(string ticket)
+        {
+            string path;
+            if (ticket == null || !sessions.TryGetValue(ticket, out path))
+                throw new COMException("The ticket does not name an open session.", unchecked((int)0x80040401));
+            return path;
+        }
+
+        public void End(string ticket)
+        {
+            Path(ticket);
+            sessions.Remove(ticket);
         }
     }
 }

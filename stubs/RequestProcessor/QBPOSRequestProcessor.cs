@@ -2,8 +2,6 @@
 // outside program that cannot be had here. Answers from the same kind of company file as
 // RequestProcessor2 (see CompanyFileStore); a "Company Data=<path>" part of the company string
 // names the file.
-using System;
-using System.Collections.Generic;
 using Interop.QBXMLRP2;
 
 namespace Interop.QBPOSXMLRPLIB
@@ -22,7 +20,7 @@ namespace Interop.QBPOSXMLRPLIB
 
     public class RequestProcessor : IRequestProcessor
     {
-        private readonly Dictionary<string, string> sessions = new Dictionary<string, string>();
+        private readonly SessionTable sessions = new SessionTable();
 
         public void OpenConnection(string appID, string appName)
         {
@@ -40,44 +38,32 @@ namespace Interop.QBPOSXMLRPLIB
             {
                 if (part.Trim().StartsWith("Company Data=")) path = part.Trim().Substring("Company Data=".Length);
             }
-            path = CompanyFileStore.Open(path);
-            string ticket = Guid.NewGuid().ToString("B");
-            sessions[ticket] = path;
-            return ticket;
+            return sessions.Begin(path);
         }
 
         public object get_QBPOSXMLVersionsForSession(string ticket)
         {
-            Path(ticket);
+            sessions.Path(ticket);
             return CompanyFileStore.Versions("QBWC_STUB_QBPOSXML_VERSIONS", "1.0,2.0,3.0");
         }
 
         public string GetCurrentCompanyFileName(string ticket)
         {
-            return Path(ticket);
+            return sessions.Path(ticket);
         }
 
         public string ProcessRequest(string ticket, string request)
         {
-            return CompanyFileStore.ProcessRequest(Path(ticket), request, "US", (string[])get_QBPOSXMLVersionsForSession(ticket));
+            return CompanyFileStore.ProcessRequest(sessions.Path(ticket), request, "US", (string[])get_QBPOSXMLVersionsForSession(ticket));
         }
 
         public void EndSession(string ticket)
         {
-            Path(ticket);
-            sessions.Remove(ticket);
+            sessions.End(ticket);
         }
 
         public void CloseConnection()
         {
-        }
-
-        private string Path(string ticket)
-        {
-            string path;
-            if (ticket == null || !sessions.TryGetValue(ticket, out path))
-                throw new System.Runtime.InteropServices.COMException("The ticket does not name an open session.", unchecked((int)0x80040401));
-            return path;
         }
     }
 }

@@ -2,13 +2,12 @@
 // an outside program that cannot be had here. It answers from a company file kept by
 // CompanyFileStore; see that file for the settings it reads.
 using System;
-using System.Collections.Generic;
 
 namespace Interop.QBXMLRP2
 {
     public class RequestProcessor2
     {
-        private readonly Dictionary<string, string> sessions = new Dictionary<string, string>();
+        private readonly SessionTable sessions = new SessionTable();
         private readonly AuthPreferences authPreferences = new AuthPreferences();
         private bool connected;
 
@@ -25,45 +24,33 @@ namespace Interop.QBXMLRP2
         public string BeginSession(string qbFileName, QBFileMode reqFileMode)
         {
             if (!connected) throw new InvalidOperationException("OpenConnection was not called.");
-            string path = CompanyFileStore.Open(qbFileName);
-            string ticket = Guid.NewGuid().ToString("B");
-            sessions[ticket] = path;
-            return ticket;
+            return sessions.Begin(qbFileName);
         }
 
         public string[] get_QBXMLVersionsForSession(string ticket)
         {
-            Path(ticket);
+            sessions.Path(ticket);
             return CompanyFileStore.Versions("QBWC_STUB_QBXML_VERSIONS", "1.0,2.0,3.0,4.0,5.0,6.0,7.0,8.0,9.0,10.0,11.0,12.0,13.0");
         }
 
         public string ProcessRequest(string ticket, string inputRequest)
         {
-            return CompanyFileStore.ProcessRequest(Path(ticket), inputRequest, CompanyFileStore.Setting("QBWC_STUB_COUNTRY", "US"), get_QBXMLVersionsForSession(ticket));
+            return CompanyFileStore.ProcessRequest(sessions.Path(ticket), inputRequest, CompanyFileStore.Setting("QBWC_STUB_COUNTRY", "US"), get_QBXMLVersionsForSession(ticket));
         }
 
         public string GetCurrentCompanyFileName(string ticket)
         {
-            return Path(ticket);
+            return sessions.Path(ticket);
         }
 
         public void EndSession(string ticket)
         {
-            Path(ticket);
-            sessions.Remove(ticket);
+            sessions.End(ticket);
         }
 
         public void CloseConnection()
         {
             connected = false;
-        }
-
-        private string Path(string ticket)
-        {
-            string path;
-            if (ticket == null || !sessions.TryGetValue(ticket, out path))
-                throw new System.Runtime.InteropServices.COMException("The ticket does not name an open session.", unchecked((int)0x80040401));
-            return path;
         }
     }
 

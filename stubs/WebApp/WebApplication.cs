@@ -104,10 +104,8 @@ namespace StubWebApp
                 string call = path.Substring(6);
                 string raw = context.Request.HttpMethod == "POST" ? body : Uri.UnescapeDataString(context.Request.Url.Query.TrimStart('?'));
                 object result = Answer(call, ParseParams(call, raw));
-                string xml = result is string[]
-                    ? "<ArrayOfString>" + string.Concat(Array.ConvertAll((string[])result, v => "<string>" + SecurityElement.Escape(v) + "</string>")) + "</ArrayOfString>"
-                    : result is int ? "<int>" + result + "</int>" : "<string>" + SecurityElement.Escape((string)result) + "</string>";
-                Write(context, "text/xml", "<?xml version=\"1.0\" encoding=\"utf-8\"?>" + xml);
+                string tag = result is string[] ? "ArrayOfString" : result is int ? "int" : "string";
+                Write(context, "text/xml", "<?xml version=\"1.0\" encoding=\"utf-8\"?><" + tag + ">" + Literal(result) + "</" + tag + ">");
                 return;
             }
             if (path == "/interactive")
@@ -180,10 +178,7 @@ namespace StubWebApp
             }
             else
             {
-                string value = result is string[]
-                    ? string.Concat(Array.ConvertAll((string[])result, v => "<string>" + SecurityElement.Escape(v) + "</string>"))
-                    : result is int ? result.ToString() : SecurityElement.Escape((string)result);
-                string element = "<" + call + "Result" + (style == "bare" ? " xmlns=\"" + NS + "\"" : "") + ">" + value + "</" + call + "Result>";
+                string element = "<" + call + "Result" + (style == "bare" ? " xmlns=\"" + NS + "\"" : "") + ">" + Literal(result) + "</" + call + "Result>";
                 resultXml = style == "bare" ? element : "<" + call + "Response xmlns=\"" + NS + "\">" + element + "</" + call + "Response>";
             }
             string encoding = style == "rpc" ? " soap:encodingStyle=\"http://schemas.xmlsoap.org/soap/encoding/\"" : "";
@@ -191,6 +186,16 @@ namespace StubWebApp
                 "<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\" " +
                 "xmlns:soapenc=\"http://schemas.xmlsoap.org/soap/encoding/\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" " +
                 "xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\"><soap:Body" + encoding + ">" + resultXml + "</soap:Body></soap:Envelope>");
+        }
+
+        /// <summary>
+        /// A result as literal XML content: a string array as string elements, other values as text.
+        /// </summary>
+        private static string Literal(object result)
+        {
+            return result is string[]
+                ? string.Concat(Array.ConvertAll((string[])result, v => "<string>" + SecurityElement.Escape(v) + "</string>"))
+                : result is int ? result.ToString() : SecurityElement.Escape((string)result);
         }
 
         private static void Write(HttpListenerContext context, string type, string text)

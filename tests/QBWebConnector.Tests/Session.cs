@@ -40,15 +40,15 @@ namespace QBWebConnector.Tests
 
         public const string Query = "<?xml version=\"1.0\"?><?qbxml version=\"13.0\"?><QBXML><QBXMLMsgsRq onError=\"stopOnError\"><CustomerQueryRq requestID=\"7\"/></QBXMLMsgsRq></QBXML>";
 
-    /// <summary>
-    /// The one scheduler of the test run (a second one would run every schedule twice).
-    /// </summary>
-    public static ScheduleManager StartScheduler()
-    {
-        return ScheduleManager.Current ?? new ScheduleManager(new PasswordManager("QBWebConnector", "2.3"));
-    }
+        /// <summary>
+        /// The one scheduler of the test run (a second one would run every schedule twice).
+        /// </summary>
+        public static ScheduleManager StartScheduler()
+        {
+            return ScheduleManager.Current ?? new ScheduleManager(new PasswordManager("QBWebConnector", "2.3"));
+        }
 
-    public IWebService WS { get { return Wm.GetWS(Name); } }
+        public IWebService WS { get { return Wm.GetWS(Name); } }
 
         public bool Update()
         {
