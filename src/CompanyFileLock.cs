@@ -177,7 +177,7 @@ namespace QBWebConnector
 
             // Stale detection: the first sighting of a foreign lock records its timestamp and the
             // local time, and honours the lock. Later calls treat it as stale only once its
-            // timestamp has stayed the same.
+            // timestamp has stayed the same for longer than validAppLock's window.
             if (this.recordTimestamp)
             {
                 // Any value not starting with UNLOCKED must have three colon-separated parts, or
@@ -284,9 +284,9 @@ namespace QBWebConnector
 
         private bool validAppLock(string timestamp)
         {
-            // DateTime ticks are 100 ns, so 90000 ticks is 9 ms. For example, 50000 ticks after
-            // recording is still inside this window.
-            if ((System.DateTime.Now.Ticks - this.recordTime) < 90000)
+            // The window is 90000 ms (90 s), longer than the minute between the owner's
+            // refreshes, so a live lock always shows a new timestamp once the window is past.
+            if ((System.DateTime.Now.Ticks - this.recordTime) < 90000 * TimeSpan.TicksPerMillisecond)
             {
                 return true;
             }
@@ -412,10 +412,9 @@ namespace QBWebConnector
         {
             TickCount++;
 
-            // This counts ClockTicked events, so the refresh interval is 60000 event periods. The
-            // setLock result is ignored, so a failed refresh is next tried after another 60000
-            // ticks.
-            if (TickCount >= 60000)
+            // The clock ticks once a second, so the lock is refreshed every 60 s. The setLock
+            // result is ignored, so a failed refresh is next tried a minute later.
+            if (TickCount >= 60)
             {
                 TickCount = 0;
                 setLock();
@@ -426,9 +425,10 @@ namespace QBWebConnector
         /* BEGIN clock methods */
         private void StartClock()
         {
-            // Each call adds a new subscription, and StopClock removes only the handler stored
-            // here. Every StartClock therefore needs a StopClock before the next one.
+            // StopClock removes only the handler stored here, so an earlier one is removed
+            // before a second lockFile stores its own.
             TickCount = 0;
+            EventManager.ClockTicked -= clockWatcher;
             clockWatcher = new ClockTickedHandler(this.OnClockTicked);
             EventManager.ClockTicked += clockWatcher;
         }

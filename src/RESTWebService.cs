@@ -47,8 +47,8 @@ namespace QBWebConnector
         private string rest_getInteractiveURL(string wcTicket, string sessionID)
         {
             String serviceURL = rest_getInteractiveURLURL;
-            String paramString = "wcTicket=" + wcTicket;
-            paramString = paramString + "&sessionID=" + sessionID;
+            String paramString = "wcTicket=" + WebUtility.UrlEncode(wcTicket);
+            paramString = paramString + "&sessionID=" + WebUtility.UrlEncode(sessionID);
 
 
             String serviceURLFinal = serviceURL;
@@ -65,8 +65,8 @@ namespace QBWebConnector
         private string rest_interactiveRejected(string wcTicket, string reason)
         {
             String serviceURL = rest_InteractiveRejectedURL;
-            String paramString = "wcTicket=" + wcTicket;
-            paramString = paramString + "&reason=" + reason;
+            String paramString = "wcTicket=" + WebUtility.UrlEncode(wcTicket);
+            paramString = paramString + "&reason=" + WebUtility.UrlEncode(reason);
 
 
             String serviceURLFinal = serviceURL;
@@ -81,7 +81,7 @@ namespace QBWebConnector
         private string rest_isInteractiveDone(string wcTicket)
         {
             String serviceURL = rest_isInteractiveDoneURL;
-            String paramString = "wcTicket=" + wcTicket;
+            String paramString = "wcTicket=" + WebUtility.UrlEncode(wcTicket);
 
 
             String serviceURLFinal = serviceURL;
@@ -111,7 +111,7 @@ namespace QBWebConnector
         private string rest_clientVersion(string productVersion)
         {
             String serviceURL = rest_clientVersionURL;
-            String paramString = "strVersion=" + productVersion;
+            String paramString = "strVersion=" + WebUtility.UrlEncode(productVersion);
 
 
             String serviceURLFinal = serviceURL;
@@ -133,8 +133,8 @@ namespace QBWebConnector
             String serviceURL = rest_authenticateURL;
             String serviceURLFinal = serviceURL;
 
-            String paramString = "strUserName=" + userName; ;
-            paramString = paramString + "&strPassword=" + password;
+            String paramString = "strUserName=" + WebUtility.UrlEncode(userName); ;
+            paramString = paramString + "&strPassword=" + WebUtility.UrlEncode(password);
 
 
             string ret = CallTheService(serviceURLFinal, "POST", paramString);
@@ -156,7 +156,7 @@ namespace QBWebConnector
         private string rest_connectionError(string ticket, string hresult, string message)
         {
             String serviceURL = rest_connectionErrorURL;
-            String paramString = "ticket=" + ticket + "&hresult=" + hresult + "&message=" + message;
+            String paramString = "ticket=" + WebUtility.UrlEncode(ticket) + "&hresult=" + WebUtility.UrlEncode(hresult) + "&message=" + WebUtility.UrlEncode(message);
 
             String serviceURLFinal = serviceURL;
 
@@ -174,7 +174,7 @@ namespace QBWebConnector
 
             String serviceURL = rest_sendRequestXMLURL;
 
-            String paramString = "ticket=" + ticket + "&strHCPResponse=" + strHCPResponse + "&strCompanyFileName=" + strCompanyFileName + "&Country=" + Country + "&qbXMLMajorVers=" + qbXMLMajorVers + "&qbXMLMinorVers=" + qbXMLMinorVers;
+            String paramString = "ticket=" + WebUtility.UrlEncode(ticket) + "&strHCPResponse=" + WebUtility.UrlEncode(strHCPResponse) + "&strCompanyFileName=" + WebUtility.UrlEncode(strCompanyFileName) + "&Country=" + WebUtility.UrlEncode(Country) + "&qbXMLMajorVers=" + qbXMLMajorVers + "&qbXMLMinorVers=" + qbXMLMinorVers;
 
             String serviceURLFinal = serviceURL;
 
@@ -189,7 +189,7 @@ namespace QBWebConnector
         {
 
             String serviceURL = rest_receiveResponseXMLURL;
-            String paramString = "ticket=" + ticket + "&response=" + response + "&hresult=" + hresult + "&message=" + message;
+            String paramString = "ticket=" + WebUtility.UrlEncode(ticket) + "&response=" + WebUtility.UrlEncode(response) + "&hresult=" + WebUtility.UrlEncode(hresult) + "&message=" + WebUtility.UrlEncode(message);
 
             String serviceURLFinal = serviceURL;
 
@@ -208,7 +208,7 @@ namespace QBWebConnector
         {
 
             String serviceURL = rest_getLastErrorURL;
-            String paramString = "ticket=" + ticket;
+            String paramString = "ticket=" + WebUtility.UrlEncode(ticket);
 
             String serviceURLFinal = serviceURL;
 
@@ -223,7 +223,7 @@ namespace QBWebConnector
         {
 
             String serviceURL = rest_closeConnectionURL;
-            String paramString = "ticket=" + ticket;
+            String paramString = "ticket=" + WebUtility.UrlEncode(ticket);
 
             String serviceURLFinal = serviceURL;
 
@@ -273,10 +273,11 @@ namespace QBWebConnector
 
                     // GetResponse throws WebException for error statuses, so this branch only sees
                     // other success codes such as 204. Those yield an empty string, like a failed
-                    // call.
+                    // call, and their response is closed to free its connection.
                     if (status != HttpStatusCode.OK)
                     {
                         resp = "";
+                        response.Close();
                     }
                     else
                     {
@@ -318,7 +319,7 @@ namespace QBWebConnector
 
 
                     //data type conversion
-                    byte[] data = System.Text.Encoding.ASCII.GetBytes(paramString);
+                    byte[] data = System.Text.Encoding.UTF8.GetBytes(paramString);
                     // ContentLength must be set before GetRequestStream is called, or the request
                     // cannot be sent with this length.
                     req.ContentLength = data.Length;
@@ -487,11 +488,12 @@ namespace QBWebConnector
 
         public override bool SerializeToRegistry(bool showStatus)
         {
+            RegistryKey regKey = null;
             try
             {
                 // The key is opened or created under AppUniqueName before the base class writes
                 // its values.
-                RegistryKey regKey = rm.getRegKey(AppUniqueName);
+                regKey = rm.getRegKey(AppUniqueName);
 
                 if (regKey == null)
                     regKey = rm.createRegKey(AppUniqueName, "REST");
@@ -523,8 +525,6 @@ namespace QBWebConnector
 
 
                 ShowProgress(100, "Set REST parameters", showStatus);
-
-                regKey.Close();
             }
             catch (Exception ex)
             {
@@ -532,6 +532,10 @@ namespace QBWebConnector
                 Logger.getLogger().log("Error saving " + AppName + " to registry: " + ex.Message);
                 lblstatus("Error saving " + AppName + " to registry");
                 return false;
+            }
+            finally
+            {
+                if (regKey != null) regKey.Close();
             }
 
             return true;

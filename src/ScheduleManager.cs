@@ -194,7 +194,7 @@ namespace QBWebConnector
 
         IWebService ws = wm.GetWS(appName);
         if (ws != null)
-          interval = Convert.ToInt32(ws.Interval);
+          interval = Convert.ToInt32(ws.MinInterval);
       }
       else
       {
@@ -322,6 +322,7 @@ namespace QBWebConnector
         global::Logger.QBWCLogger.Instance.LogError(1000 + (int)MM.ErrorCodes.NoWSWhileUpScheduled, msg);
         notify(wsName, msg);
         Logger.getLogger().log("UpdateThisScheduledApp()", msg);
+        return;
       }
 
       Logger.getLogger().log("UpdateThisScheduledApp()", "Password management - Started");

@@ -24,7 +24,9 @@ namespace QBWebConnector
     {
       rp = new RequestProcessor2();
       rp.OpenConnection(appID, appName);
-      ticket = rp.BeginSession(companyFile, mode);
+      // A session that cannot begin closes the connection it opened before the error goes on.
+      try { ticket = rp.BeginSession(companyFile, mode); }
+      catch { rp.CloseConnection(); throw; }
       string[] versions = rp.get_QBXMLVersionsForSession(ticket);
       maxVersion = versions[versions.Length - 1];
     }
@@ -51,7 +53,8 @@ namespace QBWebConnector
         authPref.PutUnattendedModePref(QBXMLRPUnattendedModePrefType.umpRequired);
       }
       authPref.PutAuthFlags(authFlags);
-      ticket = rp.BeginSession(companyFile, mode);
+      try { ticket = rp.BeginSession(companyFile, mode); }
+      catch { rp.CloseConnection(); throw; }
       string[] versions = rp.get_QBXMLVersionsForSession(ticket);
       maxVersion = versions[versions.Length - 1];
     }
@@ -102,7 +105,8 @@ namespace QBWebConnector
         }
       }
       authPref.PutAuthFlags(authFlags);
-      ticket = rp.BeginSession(companyFile, mode);
+      try { ticket = rp.BeginSession(companyFile, mode); }
+      catch { rp.CloseConnection(); throw; }
       string[] versions = rp.get_QBXMLVersionsForSession(ticket);
       maxVersion = versions[versions.Length - 1];
     }
@@ -175,7 +179,8 @@ namespace QBWebConnector
       {
         companyFile = getPOSServer(rp);
       }
-      ticket = rp.BeginSession(companyFile);
+      try { ticket = rp.BeginSession(companyFile); }
+      catch { rp.CloseConnection(); throw; }
 
       string[] versions = rp.get_QBPOSXMLVersionsForSession(ticket) as string[];
       for(int i = versions.Length - 1; i >= 0; i--)
@@ -263,14 +268,16 @@ namespace QBWebConnector
         , "QBWCSessionManager",typeof(SessionManager));
 
       // Registry
-      RegistryKey rk = Registry.CurrentUser.OpenSubKey("Software\\Intuit\\QBWebConnector", true);
+      // Created when missing; flushed rather than closed, as RegistryManager does.
+      RegistryKey rk = Registry.CurrentUser.CreateSubKey("Software\\Intuit\\QBWebConnector");
       rk.SetValue("QBWCSessionManager", myChannel.GetUrlsForUri("QBWCSessionManager"));
+      rk.Flush();
 
     }
 
     ~SessionManager()
     {
-      if (remoteObject != null) RemotingServices.Unmarshal(remoteObject);
+      if (remoteObject != null) RemotingServices.Disconnect(this);
 
       RegistryKey rk = Registry.CurrentUser.OpenSubKey("Software\\Intuit\\QBWebConnector", true);
       rk.DeleteValue("QBWCSessionManager", false);
@@ -339,8 +346,8 @@ namespace QBWebConnector
 
     public bool IsValidSessionID(string sessid)
     {
-      Guid guid = new Guid(sessid);
-      return SessionTable.ContainsKey(guid);
+      Guid guid;
+      return Guid.TryParse(sessid, out guid) && SessionTable.ContainsKey(guid);
     }
 
     public string GetMaxQBXMLVersion(string sessid)

@@ -102,7 +102,7 @@ namespace StubWebApp
             if (path.StartsWith("/rest/"))
             {
                 string call = path.Substring(6);
-                string raw = context.Request.HttpMethod == "POST" ? body : Uri.UnescapeDataString(context.Request.Url.Query.TrimStart('?'));
+                string query = context.Request.RawUrl, raw = context.Request.HttpMethod == "POST" ? body : query.Substring(query.IndexOf('?') + 1);
                 object result = Answer(call, ParseParams(call, raw));
                 string tag = result is string[] ? "ArrayOfString" : result is int ? "int" : "string";
                 Write(context, "text/xml", "<?xml version=\"1.0\" encoding=\"utf-8\"?><" + tag + ">" + Literal(result) + "</" + tag + ">");
@@ -117,23 +117,19 @@ namespace StubWebApp
         }
 
         /// <summary>
-        /// "name=value&amp;name=value" as RESTWebService builds it, without encoding: each value runs
-        /// up to the next expected name, so text with '&amp;' or '=' in it stays whole.
+        /// A form, "name=value&amp;name=value" with each name and value URL-encoded, as a web
+        /// application reads it; names the call does not take are passed over.
         /// </summary>
         private static Dictionary<string, string> ParseParams(string call, string raw)
         {
             Dictionary<string, string> args = new Dictionary<string, string>();
-            string[] names = Array.ConvertAll(Calls[call], n => RestNames.ContainsKey(n) ? RestNames[n] : n);
-            int pos = 0;
-            for (int i = 0; i < names.Length; i++)
+            foreach (string pair in raw.Split('&'))
             {
-                int start = raw.IndexOf(names[i] + "=", pos, StringComparison.Ordinal);
-                if (start < 0) continue;
-                start += names[i].Length + 1;
-                int end = i + 1 < names.Length ? raw.IndexOf("&" + names[i + 1] + "=", start, StringComparison.Ordinal) : -1;
-                if (end < 0) end = raw.Length;
-                args[Calls[call][i]] = raw.Substring(start, end - start);
-                pos = end;
+                int eq = pair.IndexOf('=');
+                if (eq < 0) continue;
+                string name = WebUtility.UrlDecode(pair.Substring(0, eq));
+                foreach (string n in Calls[call])
+                    if ((RestNames.ContainsKey(n) ? RestNames[n] : n) == name) args[n] = WebUtility.UrlDecode(pair.Substring(eq + 1));
             }
             return args;
         }

@@ -70,7 +70,6 @@ namespace QBWebConnector.Tests
             {
                 ScheduleManager sm = Session.StartScheduler();
                 Assert.Equal("Real Time", sm.intervalToShow(s.WS.Interval));
-                Assert.Equal(30, sm.getActualInterval(s.Name, "Real Time"));
                 Assert.Equal(300, sm.getActualInterval(s.Name, "5"));
                 Assert.Equal(-1, sm.getActualInterval(s.Name, ""));
                 Assert.Equal("5", sm.intervalToShow("300"));
@@ -81,6 +80,8 @@ namespace QBWebConnector.Tests
                 try
                 {
                     s.WS.MinInterval = "900";
+                    // Real Time is the service's minimum, whatever the interval was.
+                    Assert.Equal(900, sm.getActualInterval(s.Name, "Real Time"));
                     sm.validateRunEveryNSeconds(s.Name, true);
                     Assert.Equal("900", s.WS.Interval);
                     Assert.Equal(900, shown);

@@ -93,7 +93,7 @@ namespace QBWebConnector.Tests
         }
 
         [Fact]
-        public void CompanyFileLockIsHeldRefusedTakenOverWhenStaleAndReleased()
+        public void CompanyFileLockIsHeldRefreshedRefusedAndReleased()
         {
             using (CompanyFile file = new CompanyFile())
             {
@@ -105,19 +105,25 @@ namespace QBWebConnector.Tests
                     Assert.Equal("UNLOCKED:" + Environment.MachineName, cfl.getLock());
 
                     Assert.True(cfl.lockFile(id));
-                    Assert.StartsWith("LOCKED:" + Environment.MachineName + ":", cfl.getLock());
-                    Assert.True(cfl.unlockFile());
-                    Assert.Equal("UNLOCKED:" + Environment.MachineName, cfl.getLock());
-
-                    // Another machine holds the lock: refused the first time it is seen.
-                    sm.ProcessRequest(id, new QBXMLHandler().BuildDataExtModRqXML("13.0", "{AB}", "AppLock", "LOCKED:OTHERPC:123"));
-                    Assert.False(cfl.lockFile(id));
-                    // Its time stamp did not move since: the lock is stale and is taken over.
-                    System.Threading.Thread.Sleep(50);
+                    string held = cfl.getLock();
+                    Assert.StartsWith("LOCKED:" + Environment.MachineName + ":", held);
+                    // The clock ticks once a second; the holder refreshes the lock every minute.
+                    for (int i = 0; i < 60; i++) EventManager.OnClockTicked(this);
+                    Assert.NotEqual(held, cfl.getLock());
+                    // Locked again after the lock was cleared elsewhere: one unlock stops every refresh.
+                    sm.ProcessRequest(id, new QBXMLHandler().BuildDataExtModRqXML("13.0", "{AB}", "AppLock", "UNLOCKED:" + Environment.MachineName));
                     Assert.True(cfl.lockFile(id));
                     Assert.True(cfl.unlockFile());
+                    for (int i = 0; i < 60; i++) EventManager.OnClockTicked(this);
+                    Assert.Equal("UNLOCKED:" + Environment.MachineName, cfl.getLock());
+
+                    // Another machine holds the lock: refused the first time it is seen, and a
+                    // second later, while its time stamp may yet be refreshed.
+                    sm.ProcessRequest(id, new QBXMLHandler().BuildDataExtModRqXML("13.0", "{AB}", "AppLock", "LOCKED:OTHERPC:123"));
+                    Assert.False(cfl.lockFile(id));
+                    System.Threading.Thread.Sleep(1000);
+                    Assert.False(cfl.lockFile(id));
                     // A lock this machine does not hold is not released by it.
-                    sm.ProcessRequest(id, new QBXMLHandler().BuildDataExtModRqXML("13.0", "{AB}", "AppLock", "LOCKED:OTHERPC:124"));
                     Assert.False(cfl.unlockFile());
                     sm.ProcessRequest(id, new QBXMLHandler().BuildDataExtModRqXML("13.0", "{AB}", "AppLock", "UNLOCKED:" + Environment.MachineName));
 

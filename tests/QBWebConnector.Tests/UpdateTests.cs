@@ -17,6 +17,10 @@ namespace QBWebConnector.Tests
         {
             using (Session s = new Session(style))
             {
+                // Text that a form must encode: '&', '+', '%', '=' and a letter outside ASCII.
+                System.IO.File.WriteAllText(s.Company.Path, s.Company.Text.Replace("Rock Castle", "Rock &amp; Castle + 100% = Café"));
+                s.App.Password = "se&cr+et%é";
+                s.Wm.SetPassword(s.Name, s.App.Password);
                 Assert.True(s.Update());
                 Assert.Equal("OK: 2 of 2 requests answered", s.WS.Slr);
                 Assert.Equal(WSStatus.Level.INFO, s.WS.MsgSeverity);
@@ -24,7 +28,7 @@ namespace QBWebConnector.Tests
                 Assert.Equal("Stand-in web application 1.0", s.WS.AppVersion);
                 Assert.Contains("<CustomerQueryRs requestID=\"8\" statusCode=\"0\"", s.App.Responses[1]);
                 var send = s.App.Received.Find(c => c.Key == "sendRequestXML").Value;
-                Assert.Contains("<CompanyName>Rock Castle</CompanyName>", send["strHCPResponse"]);
+                Assert.Contains("<CompanyName>Rock &amp; Castle + 100% = Café</CompanyName>", send["strHCPResponse"]);
                 Assert.Equal("13", send["qbXMLMajorVers"]);
                 Assert.Equal(s.Company.Path, send["strCompanyFileName"]);
                 Assert.Contains("Value=\"UNLOCKED:", s.Company.Text);
