@@ -42,12 +42,14 @@ namespace QBWebConnector
                     if (false == initLogFile())
                     {
                         Application.ExitThread();
+                        return;
                     }
                 }
                 catch (Exception exc)
                 {
                     global::Logger.QBWCLogger.Instance.LogFatalError(0, "Error OnStartUp: \n" + exc, "OnStartUp", @"c:\QBWC_syncfusion\QBWebConnector\image\tools\QBWebConnector\QBWebConnector\FrmMain.cs", 57);
                     Application.ExitThread();
+                    return;
                 }
 
                 try

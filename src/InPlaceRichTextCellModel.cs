@@ -65,7 +65,7 @@ namespace QBWebConnector
                 rtb.Rtf = ((RichTextBox)renderer.TextBox).Rtf;
             }
 
-            rtb.SelectionLength = 0;
+            rtb.SelectionStart = rtb.TextLength;
             rtb.SelectionLength = 0;
             // Add an empty line. This adds at least some space at the bottom of the cell. The renderer holds a separate copy
             // of the text that can be modified by the user

@@ -121,6 +121,7 @@ namespace QBWebConnector
                 activeRichTextBox.SelectionFont = fontDlg.Font;
                 activeRichTextBox.SelectionColor = fontDlg.Color;
             }
+            fontDlg.Dispose();
         }
         #endregion
 
@@ -195,7 +196,9 @@ namespace QBWebConnector
             bool richTextFormatWithoutObjects = false;
             // Only the "Rich Text Format Without Objects" clipboard format counts, so plain text
             // alone does not enable Paste.
-            foreach (string format in System.Windows.Forms.Clipboard.GetDataObject().GetFormats())
+            // An empty or locked clipboard gives no data object, and so nothing to paste.
+            System.Windows.Forms.IDataObject clipboard = System.Windows.Forms.Clipboard.GetDataObject();
+            foreach (string format in clipboard == null ? new string[0] : clipboard.GetFormats())
             {
                 if (format == "Rich Text Format Without Objects")
                 {
@@ -297,10 +300,10 @@ namespace QBWebConnector
                 bool isOnCurrentCell = layout.ClientRectangle.Contains(new Point(e.X, e.Y));
                 bool shouldActivate = false;
 
-                // && binds tighter than ||, so with double-click activation enabled any click
-                // inside the current cell starts editing.
-                if (isOnCurrentCell && (Grid.Model.Options.ActivateCurrentCellBehavior & GridActivateCurrentCellBehavior.ActivateOnSingleClick) != 0
-                    || (Grid.Model.Options.ActivateCurrentCellBehavior & GridActivateCurrentCellBehavior.ActivateOnDoubleClick) != 0)
+                // A click inside the current cell starts editing when single-click activation is
+                // set, or when double-click activation is set and this is the second click.
+                if (isOnCurrentCell && ((Grid.Model.Options.ActivateCurrentCellBehavior & GridActivateCurrentCellBehavior.ActivateOnSingleClick) != 0
+                    || (Grid.Model.Options.ActivateCurrentCellBehavior & GridActivateCurrentCellBehavior.ActivateOnDoubleClick) != 0 && e.Clicks > 1))
                     shouldActivate = true;
                 if (shouldActivate)
                 {
@@ -362,6 +365,7 @@ namespace QBWebConnector
                 // argument; null becomes an empty string.
                 p.StartInfo.Arguments = "\"" + (linktext ?? string.Empty).Replace("\"", "%22") + "\"";
                 p.Start();
+                p.Dispose();
             }
             catch (Exception ex)
             {

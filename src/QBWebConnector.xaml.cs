@@ -434,7 +434,7 @@ namespace QBWebConnector
                 for (int row = 0; row < AppNames.Length; row++)
                 {
                     string app = AppNames[row].ToString();
-                    RenderThisApp(app, row);
+                    RenderThisApp(app, apps.Count);
 
                 }
                 gridControl1.ItemsSource = apps;
@@ -529,22 +529,23 @@ namespace QBWebConnector
 
         /// <summary>
         /// Builds an RTF block with the application name in bold, the description in italics and a
-        /// support hyperlink. The values are inserted into the RTF as given, without escaping.
+        /// support hyperlink. RTF's own characters in the values are escaped so they stay text.
         /// </summary>
         private void set_NameNDesc(int row, string AppName, string AppDescription, string AppSupport)
         {
+            Func<string, string> text = t => (t ?? "").Replace(@"\", @"\\").Replace("{", @"\{").Replace("}", @"\}");
             StringBuilder htmlStr = new StringBuilder();
             htmlStr.Append(@"{\rtf1\ansi\ansicpg1252\deff0\deftab709{\fonttbl{\f0\farial\fprq2\fcharset0 Arial;}}");
             htmlStr.Append(@"{\colortbl ;\red0\green0\blue255;\red0\green0\blue128;}");
             htmlStr.Append(@"{\*\generator Msftedit 5.41.15.1507;}\viewkind4\uc1\pard\lang1033\b\f0\fs16 ");
-            htmlStr.Append(AppName);
+            htmlStr.Append(text(AppName));
             htmlStr.Append(@"\b0\par\i ");
-            htmlStr.Append(AppDescription);
+            htmlStr.Append(text(AppDescription));
             htmlStr.Append(@"\i0\par");
             htmlStr.Append(@"{\field{\*\fldinst{HYPERLINK '");
-            htmlStr.Append(AppSupport);
+            htmlStr.Append(text(AppSupport));
             htmlStr.Append(@"' }}{\fldrslt{\cf2 For support: \cf2\ul ");
-            htmlStr.Append(AppSupport);
+            htmlStr.Append(text(AppSupport));
             htmlStr.Append(@" }}}");
             htmlStr.Append(@"\cf0\ulnone\f0\fs15\par}");
 
@@ -1153,6 +1154,10 @@ namespace QBWebConnector
             int intervalToSet = 0;
             string appName = (string)GridRowToAppMap[row];
             IWebService ws = wm.GetWS(appName);
+            if (ws == null)
+            {
+                return;
+            }
             // The stored interval is in seconds and the cell shows minutes, so the backup divides
             // by 60. For example, "300" becomes "5".
             backup = Convert.ToString(Convert.ToInt32(ws.Interval) / 60);
@@ -1160,10 +1165,6 @@ namespace QBWebConnector
             {
                 int minuteToSet;
                 string MinuteString = nuc.Value.ToString();
-                if (ws == null)
-                {
-                    return;
-                }
 
                 if (MinuteString.Equals(""))
                 {
@@ -1289,9 +1290,12 @@ namespace QBWebConnector
 
         private void removeBtn_Click(object  sender, RoutedEventArgs e)
         {
-            // The row to remove comes from the grid's selected index, so it is the selected row
-            // that gets removed.
-            int row = gridControl1.SelectedIndex;
+            // The row to remove is the one whose button was clicked, whichever row is selected.
+            int row = getRowFromFE(sender as FrameworkElement);
+            if (row < 0)
+            {
+                return;
+            }
             string appName = GridRowToAppMap[row].ToString();
             string msg = null;
             msg = MM.GetMessage(MM.ErrorCodes.msg_0056);
@@ -1437,7 +1441,7 @@ namespace QBWebConnector
             {
                 // The stored flag is toggled, not read from the checkbox: "true" switches off, and
                 // any other value switches on.
-                enabled = Convert.ToBoolean(ws.Enabled);
+                bool.TryParse(ws.Enabled, out enabled);
 
                 if (enabled)
                 {
@@ -1620,13 +1624,14 @@ namespace QBWebConnector
         }
 
         /// <summary>
-        /// Turning blinking on creates a new 500 ms timer each call. Turning it off restores the
-        /// first icon and keeps the tray icon visible.
+        /// Turning blinking on replaces the 500 ms timer of an earlier call. Turning it off restores
+        /// the first icon and keeps the tray icon visible.
         /// </summary>
         public void toggleBlinkingIcon(bool on)
         {
             if (on)
             {
+                if (Clock2 != null) Clock2.Dispose();
                 Clock2 = new System.Windows.Forms.Timer();
                 Clock2.Interval = 500;
                 Clock2.Start();
@@ -1732,15 +1737,19 @@ namespace QBWebConnector
 
         }
         /// <summary>
-        /// Called from the update process, possibly off the UI thread. The row lookup happens here,
-        /// but the model change is marshalled to the dispatcher.
+        /// Called from the update process, possibly off the UI thread. The row lookup and the
+        /// model change are marshalled to the dispatcher, which redraws the row maps; a service
+        /// without a row has no button to change.
         /// </summary>
         public void OnUpdateStatusChanged(object sender, string appName, bool status)
         {
 			removeButtonEnabled = status;
-			selectedAppRow = (int)GridAppToRowMap[appName];
-			Dispatcher.Invoke(new QBWebConnectorWPF.RemoveButtonEnabled(setRemoveButton), 
-                               new Object[] { this.selectedAppRow, status });
+			Dispatcher.Invoke(new Action(() =>
+			{
+				if (!GridAppToRowMap.ContainsKey(appName)) return;
+				selectedAppRow = (int)GridAppToRowMap[appName];
+				setRemoveButton(selectedAppRow, status);
+			}));
 		}
 
         public void OnExitQBWC(object sender)
