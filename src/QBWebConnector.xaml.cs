@@ -42,7 +42,7 @@ namespace QBWebConnector
         public delegate void showInlblStatusDelegate(string text);
         public delegate void slogDelegate(string text);
         public delegate void toggleBlinkingIconDelegate(bool on);
-        public delegate void setNextWakeupTimeDelegate(int c);
+        public delegate void setNextWakeupTimeDelegate(int seconds);
         public delegate void setEveryMinInUIDelegate(string appName, int interval);
         public delegate void notifyDelegate(string appName, string msg );
         public delegate void updateNotificationSettingInUIDelegate(string notifyOn);
@@ -60,7 +60,7 @@ namespace QBWebConnector
         public static string productRevisionVersion = null;
         public int count;
         public System.Windows.Forms.Timer Clock;
-        public System.Windows.Forms.Timer Clock2;
+        public System.Windows.Forms.Timer BlinkingIconClock;
 
         public static readonly RoutedCommand AddAppCommand = new RoutedCommand();
         public static readonly RoutedCommand EnableNotificationCommand = new RoutedCommand();
@@ -123,11 +123,11 @@ namespace QBWebConnector
 
         private NotifyIcon notifyIcon1;
         private System.Windows.Forms.ContextMenu contextMenu1;
-        private System.Windows.Forms.MenuItem menuItem1;
-        private System.Windows.Forms.MenuItem menuItem2;
-        private System.Windows.Forms.MenuItem menuItem4;
-        private System.Windows.Forms.MenuItem menuItem5;
-        private System.Windows.Forms.MenuItem menuItem6;
+        private System.Windows.Forms.MenuItem menuItemRestore;
+        private System.Windows.Forms.MenuItem menuItemExit;
+        private System.Windows.Forms.MenuItem menuItemNotification;
+        private System.Windows.Forms.MenuItem menuItemHelp;
+        private System.Windows.Forms.MenuItem menuItemClearLog;
         private System.Windows.Forms.Timer Scheduler;
 
         private PasswordManager pwMgr;
@@ -209,45 +209,45 @@ namespace QBWebConnector
             Topmost = false;
             gridControl1.Resources.Add(System.Windows.SystemColors.HighlightBrushKey, "#FF0000");
             contextMenu1 = new System.Windows.Forms.ContextMenu();
-            menuItem4 = new System.Windows.Forms.MenuItem();
-            menuItem1 = new System.Windows.Forms.MenuItem();
-            menuItem2 = new System.Windows.Forms.MenuItem();
-            menuItem5 = new System.Windows.Forms.MenuItem();
-            menuItem6 = new System.Windows.Forms.MenuItem();
+            menuItemNotification = new System.Windows.Forms.MenuItem();
+            menuItemRestore = new System.Windows.Forms.MenuItem();
+            menuItemExit = new System.Windows.Forms.MenuItem();
+            menuItemHelp = new System.Windows.Forms.MenuItem();
+            menuItemClearLog = new System.Windows.Forms.MenuItem();
             Scheduler = new System.Windows.Forms.Timer();
             contextMenu1.MenuItems.AddRange(
-                new System.Windows.Forms.MenuItem[] { this.menuItem4, this.menuItem1, this.menuItem2, this.menuItem5, this.menuItem6 });
+                new System.Windows.Forms.MenuItem[] { this.menuItemNotification, this.menuItemRestore, this.menuItemExit, this.menuItemHelp, this.menuItemClearLog });
             // 
-            // menuItem4
+            // menuItemNotification
             // 
-            this.menuItem4.Index = 0;
-            this.menuItem4.Text = "Disable Notification";
-            this.menuItem4.Click += new System.EventHandler(this.menuItem4_Click);
+            this.menuItemNotification.Index = 0;
+            this.menuItemNotification.Text = "Disable Notification";
+            this.menuItemNotification.Click += new System.EventHandler(this.menuItemNotification_Click);
             // 
-            // menuItem1
+            // menuItemRestore
             // 
-            this.menuItem1.Index = 1;
-            this.menuItem1.Text = "Restore";
-            this.menuItem1.Click += new System.EventHandler(this.menuItem1_Click);
+            this.menuItemRestore.Index = 1;
+            this.menuItemRestore.Text = "Restore";
+            this.menuItemRestore.Click += new System.EventHandler(this.menuItemRestore_Click);
             // 
-            // menuItem2
+            // menuItemExit
             // 
-            this.menuItem2.Index = 2;
-            this.menuItem2.Text = "Exit";
-            this.menuItem2.Click += new System.EventHandler(this.menuItem2_Click);
+            this.menuItemExit.Index = 2;
+            this.menuItemExit.Text = "Exit";
+            this.menuItemExit.Click += new System.EventHandler(this.menuItemExit_Click);
 
             // 
-            // menuItem5
+            // menuItemHelp
             // 
-            this.menuItem5.Index = 3;
-            this.menuItem5.Text = "Help";
-            this.menuItem5.Click += new System.EventHandler(this.menuItem5_Click);
+            this.menuItemHelp.Index = 3;
+            this.menuItemHelp.Text = "Help";
+            this.menuItemHelp.Click += new System.EventHandler(this.menuItemHelp_Click);
             // 
-            // menuItem6
+            // menuItemClearLog
             // 
-            this.menuItem6.Index = 4;
-            this.menuItem6.Text = "Clear Log";
-            this.menuItem6.Click += new System.EventHandler(this.menuItem6_Click);
+            this.menuItemClearLog.Index = 4;
+            this.menuItemClearLog.Text = "Clear Log";
+            this.menuItemClearLog.Click += new System.EventHandler(this.menuItemClearLog_Click);
 
             this.notifyIcon1 = new System.Windows.Forms.NotifyIcon();
             this.notifyIcon1.ContextMenu = this.contextMenu1;
@@ -534,22 +534,22 @@ namespace QBWebConnector
         private void set_NameNDesc(int row, string AppName, string AppDescription, string AppSupport)
         {
             Func<string, string> text = t => (t ?? "").Replace(@"\", @"\\").Replace("{", @"\{").Replace("}", @"\}");
-            StringBuilder htmlStr = new StringBuilder();
-            htmlStr.Append(@"{\rtf1\ansi\ansicpg1252\deff0\deftab709{\fonttbl{\f0\farial\fprq2\fcharset0 Arial;}}");
-            htmlStr.Append(@"{\colortbl ;\red0\green0\blue255;\red0\green0\blue128;}");
-            htmlStr.Append(@"{\*\generator Msftedit 5.41.15.1507;}\viewkind4\uc1\pard\lang1033\b\f0\fs16 ");
-            htmlStr.Append(text(AppName));
-            htmlStr.Append(@"\b0\par\i ");
-            htmlStr.Append(text(AppDescription));
-            htmlStr.Append(@"\i0\par");
-            htmlStr.Append(@"{\field{\*\fldinst{HYPERLINK '");
-            htmlStr.Append(text(AppSupport));
-            htmlStr.Append(@"' }}{\fldrslt{\cf2 For support: \cf2\ul ");
-            htmlStr.Append(text(AppSupport));
-            htmlStr.Append(@" }}}");
-            htmlStr.Append(@"\cf0\ulnone\f0\fs15\par}");
+            StringBuilder rtfStr = new StringBuilder();
+            rtfStr.Append(@"{\rtf1\ansi\ansicpg1252\deff0\deftab709{\fonttbl{\f0\farial\fprq2\fcharset0 Arial;}}");
+            rtfStr.Append(@"{\colortbl ;\red0\green0\blue255;\red0\green0\blue128;}");
+            rtfStr.Append(@"{\*\generator Msftedit 5.41.15.1507;}\viewkind4\uc1\pard\lang1033\b\f0\fs16 ");
+            rtfStr.Append(text(AppName));
+            rtfStr.Append(@"\b0\par\i ");
+            rtfStr.Append(text(AppDescription));
+            rtfStr.Append(@"\i0\par");
+            rtfStr.Append(@"{\field{\*\fldinst{HYPERLINK '");
+            rtfStr.Append(text(AppSupport));
+            rtfStr.Append(@"' }}{\fldrslt{\cf2 For support: \cf2\ul ");
+            rtfStr.Append(text(AppSupport));
+            rtfStr.Append(@" }}}");
+            rtfStr.Append(@"\cf0\ulnone\f0\fs15\par}");
 
-            apps[row].Name = htmlStr.ToString();
+            apps[row].Name = rtfStr.ToString();
         }
 
        
@@ -562,7 +562,7 @@ namespace QBWebConnector
 
             if (enabled != null)
             {
-                if (enabled.ToString().ToUpper().Trim().Equals("TRUE"))
+                if (enabled.ToUpper().Trim().Equals("TRUE"))
                 {
                     apps[row].Enabled = true;
                 }
@@ -579,7 +579,7 @@ namespace QBWebConnector
                 // otherwise the cell is blank.
                 if (enabled.ToUpper().Trim().Equals("TRUE") && Convert.ToInt32(interval) > 0)
                 {
-                    apps[row].Interval = sm.intervalToShow(interval.ToString());
+                    apps[row].Interval = sm.intervalToShow(interval);
                 }
                 else
                 {
@@ -597,7 +597,7 @@ namespace QBWebConnector
             string l_nextRun = "";
             // Run times are shown only when a next run is scheduled and the service is enabled.
             // Otherwise both are blank.
-            if (Convert.ToDouble(nextrun) > 0 && enabled.ToString().ToUpper().Trim().Equals("TRUE"))
+            if (Convert.ToDouble(nextrun) > 0 && enabled.ToUpper().Trim().Equals("TRUE"))
             {
 
                 l_lastRun = sm.CalculateLastRunString(Convert.ToInt32(lastrun));
@@ -683,16 +683,16 @@ namespace QBWebConnector
             if (notifyWindowOn)
             {
 
-                this.menuItem4.Text = "Disable Notification";
+                this.menuItemNotification.Text = "Disable Notification";
                 menuItem_EnableDisableNotification.Header = "Disable Notification";
             }
             else
             {
-                this.menuItem4.Text = "Enable Notification";
+                this.menuItemNotification.Text = "Enable Notification";
                 menuItem_EnableDisableNotification.Header = "Enable Notification";
             }
         }
-        private string nv()
+        private string nameAndVersion()
         {
             return "QBWebConnector " + productVersion;
         }
@@ -739,15 +739,15 @@ namespace QBWebConnector
             try
             {
                 IEnumerable<DataGridRow> rows  = GetDataGridRows(this.gridControl1);
-                System.Windows.DependencyObject row2;
-                foreach (DataGridRow row1 in rows)
+                System.Windows.DependencyObject child;
+                foreach (DataGridRow row in rows)
                 {
                     foreach (DataGridColumn column in gridControl1.Columns)
                     {
-                        row2 = System.Windows.Media.VisualTreeHelper.GetChild(column.GetCellContent(row1), 0);
-                        if (row2 is PasswordBox)
+                        child = System.Windows.Media.VisualTreeHelper.GetChild(column.GetCellContent(row), 0);
+                        if (child is PasswordBox)
                         {
-                            (row2 as PasswordBox).Password = "";
+                            (child as PasswordBox).Password = "";
                         }
                     }
                 }
@@ -894,25 +894,25 @@ namespace QBWebConnector
             }
         }
        
-		private void menuItem1_Click(object sender, EventArgs e)
+		private void menuItemRestore_Click(object sender, EventArgs e)
         {
             ShowWindow(true);
         }
 
-        private void menuItem2_Click(object sender, EventArgs e)
+        private void menuItemExit_Click(object sender, EventArgs e)
         {
             doExit();
         }
 
-        private void menuItem4_Click(object sender, EventArgs e)
+        private void menuItemNotification_Click(object sender, EventArgs e)
         {
             enableDisableNotification();
         }
-        private void menuItem5_Click(object sender, EventArgs e)
+        private void menuItemHelp_Click(object sender, EventArgs e)
         {
             showHelp();
         }
-        private void menuItem6_Click(object sender, EventArgs e)
+        private void menuItemClearLog_Click(object sender, EventArgs e)
         {
             Logger.getLogger().clearLog();
             lblstatus.Text = "Log file has been cleared.";
@@ -1217,9 +1217,9 @@ namespace QBWebConnector
                                     QBWebConnector.MM.Icons.Warning);
                 }
             }
-            catch (System.FormatException FormatException)
+            catch (System.FormatException exception)
             {
-                QBWCLogger.Instance.LogError(1054, MM.GetMessage(MM.ErrorCodes.msg_0054) + FormatException, "interval_LostFocus", "c:\\QBWC_syncfusion\\QBWebConnector\\image\\tools\\QBWebConnector\\QBWebConnector\\QBWebConnector.xaml.cs", 1277);	
+                QBWCLogger.Instance.LogError(1054, MM.GetMessage(MM.ErrorCodes.msg_0054) + exception, "interval_LostFocus", "c:\\QBWC_syncfusion\\QBWebConnector\\image\\tools\\QBWebConnector\\QBWebConnector\\QBWebConnector.xaml.cs", 1277);	
                 MM.ShowError(MM.ErrorCodes.msg_0054, QBWebConnector.MM.Buttons.OK, QBWebConnector.MM.Icons.Asterisk);
 
                  appName = (string)GridRowToAppMap[row];
@@ -1230,9 +1230,9 @@ namespace QBWebConnector
                  }
                 
             }
-            catch (System.OverflowException OverflowException)
+            catch (System.OverflowException exception)
             {
-                QBWCLogger.Instance.LogError(1086, MM.GetMessage(MM.ErrorCodes.msg_0086) + OverflowException, "interval_LostFocus", "c:\\QBWC_syncfusion\\QBWebConnector\\image\\tools\\QBWebConnector\\QBWebConnector\\QBWebConnector.xaml.cs", 1289);	
+                QBWCLogger.Instance.LogError(1086, MM.GetMessage(MM.ErrorCodes.msg_0086) + exception, "interval_LostFocus", "c:\\QBWC_syncfusion\\QBWebConnector\\image\\tools\\QBWebConnector\\QBWebConnector\\QBWebConnector.xaml.cs", 1289);	
                appName = (string)GridRowToAppMap[row];
                 ws = wm.GetWS(appName);
                 if (ws != null)
@@ -1297,8 +1297,7 @@ namespace QBWebConnector
                 return;
             }
             string appName = GridRowToAppMap[row].ToString();
-            string msg = null;
-            msg = MM.GetMessage(MM.ErrorCodes.msg_0056);
+            string msg = MM.GetMessage(MM.ErrorCodes.msg_0056);
             msg += "\r\n\r\n";
             msg += "Remove this application?";
             msg += "\r\n\r\n";
@@ -1359,10 +1358,9 @@ namespace QBWebConnector
 			{
                 ws.UpdateMe = true;
                 count++;
-                string appNameInner = (string)GridRowToAppMap[rowIndex];
                 // Checking a row re-masks its password box when a password is stored, so the cell
                 // shows that one exists.
-                if ("" != pwMgr.getPassword(appNameInner, true))
+                if ("" != pwMgr.getPassword(appName, true))
                 {
                     setPasswordBox(rowIndex, "BOGUSBOO");
                 }
@@ -1631,18 +1629,18 @@ namespace QBWebConnector
         {
             if (on)
             {
-                if (Clock2 != null) Clock2.Dispose();
-                Clock2 = new System.Windows.Forms.Timer();
-                Clock2.Interval = 500;
-                Clock2.Start();
-                Clock2.Tick += new EventHandler(blinkingIcon_Tick);
+                if (BlinkingIconClock != null) BlinkingIconClock.Dispose();
+                BlinkingIconClock = new System.Windows.Forms.Timer();
+                BlinkingIconClock.Interval = 500;
+                BlinkingIconClock.Start();
+                BlinkingIconClock.Tick += new EventHandler(blinkingIcon_Tick);
             }
             else
             {
-                if (Clock2 != null)
+                if (BlinkingIconClock != null)
                 {
-                    Clock2.Stop();
-                    Clock2.Dispose();
+                    BlinkingIconClock.Stop();
+                    BlinkingIconClock.Dispose();
                     notifyIcon1.Icon = icon1;
                     notifyIcon1.Visible = true;
                 }
@@ -1718,7 +1716,7 @@ namespace QBWebConnector
            
             n.TitleFont = new Font("Tahoma", 7.5F, System.Drawing.FontStyle.Bold);
             n.Font = new Font("Tahoma", 7.5F);
-            n.WaitTime = Convert.ToInt32(5000);
+            n.WaitTime = 5000;
             n.BackgroundStyle = Notification.BackgroundStyles.VerticalGradient;
             n.ClockState = Notification.ClockStates.None;
             n.BackColor = System.Drawing.Color.White;
@@ -1881,7 +1879,7 @@ namespace QBWebConnector
             for (int row = 0; row < gridControl1.Items.Count; row++)
             {
                 string localApp = (string)GridRowToAppMap[row];
-                if (localApp.ToString().ToUpper().Trim().Equals(appName.ToString().ToUpper().Trim()))
+                if (localApp.ToUpper().Trim().Equals(appName.ToUpper().Trim()))
                 {
                     apps[row].Interval = sm.intervalToShow(interval.ToString());
                     return;
@@ -1901,26 +1899,26 @@ namespace QBWebConnector
         /// Sets the scheduler tick period from a number of seconds. Any exception from setting
         /// Interval is swallowed, so a bad value leaves the previous period in place.
         /// </summary>
-        public void setNextWakeupTime(int c)
+        public void setNextWakeupTime(int seconds)
         {
             try
             {
                 // The timer interval must be positive, so a zero or negative wake-up time is
                 // raised to one second, which schedules the next tick as soon as possible.
-                if (c <= 0)
+                if (seconds <= 0)
                 {
-                    c = 1;
+                    seconds = 1;
                 }
                 // The product is widened to long so that a large second count cannot overflow int
                 // before it is compared with int.MaxValue; a result above that limit is replaced
                 // by a fixed interval instead.
-                if ((long)c * 1000 > int.MaxValue)
+                if ((long)seconds * 1000 > int.MaxValue)
                 {
                     Scheduler.Interval = 2073600000;
                 }
                 else
                 {
-                    Scheduler.Interval = c * 1000;
+                    Scheduler.Interval = seconds * 1000;
                 }
             }
             catch { }
@@ -1944,17 +1942,17 @@ namespace QBWebConnector
             {
                 this.notifyWindowOn = false;
                 notify = "disabled";
-                this.menuItem4.Text = "Enable Notification";
+                this.menuItemNotification.Text = "Enable Notification";
                 menuItem_EnableDisableNotification.Header = "Enable Notification";
             }
             else
             {
                 this.notifyWindowOn = true;
                 notify = "enabled";
-                this.menuItem4.Text = "Disable Notification";
+                this.menuItemNotification.Text = "Disable Notification";
                 menuItem_EnableDisableNotification.Header = "Disable Notification";
             }
-            System.Windows.Forms.MessageBox.Show("Notification has been " + notify + ".", nv(), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Information);
+            System.Windows.Forms.MessageBox.Show("Notification has been " + notify + ".", nameAndVersion(), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Information);
         }
 
         /// <summary>
