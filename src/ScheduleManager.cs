@@ -55,9 +55,9 @@ namespace QBWebConnector
       EventManager.OnIntervalChanged(this, appName, interval);
     }
 
-    public void setNextWakeupTime(int c)
+    public void setNextWakeupTime(int seconds)
     {
-      EventManager.OnNextWakeupTimeChanged(this, c);
+      EventManager.OnNextWakeupTimeChanged(this, seconds);
     }
 
     public bool SetScheduleData(string AppName, int defaultInterval, int interval, int secondsToWait, int lastrun, int nextrun)
@@ -72,30 +72,30 @@ namespace QBWebConnector
       return true;
     }
 
-    public void CalculateLastAndNextRunInt(int interval, ref int lrt, ref int nrt){
-      lrt = UtilityManager.secondSinceEpoc(DateTime.Now);
-      nrt = lrt + interval;
+    public void CalculateLastAndNextRunInt(int interval, ref int lastRun, ref int nextRun){
+      lastRun = UtilityManager.secondSinceEpoc(DateTime.Now);
+      nextRun = lastRun + interval;
     }
 
-    public string CalculateLastRunString(int lrt){
-      string lrs = "";
-      if(Convert.ToDouble(lrt)>0)
+    public string CalculateLastRunString(int lastRun){
+      string lastRunString = "";
+      if(lastRun>0)
       {
         DateTime t0 = new DateTime(2000,1,1,12,0,0,0);
-        lrs = t0.AddSeconds(Convert.ToDouble(lrt.ToString())).ToString();
+        lastRunString = t0.AddSeconds(lastRun).ToString();
       }
-      return lrs;
+      return lastRunString;
     }
 
-    public string CalculateNextRunString(int nrt)
+    public string CalculateNextRunString(int nextRun)
     {
-      string nrs = "";
-      if (Convert.ToDouble(nrt) > 0)
+      string nextRunString = "";
+      if (nextRun > 0)
       {
         DateTime t0 = new DateTime(2000, 1, 1, 12, 0, 0, 0);
-        nrs = t0.AddSeconds(Convert.ToDouble(nrt.ToString())).ToString();
+        nextRunString = t0.AddSeconds(nextRun).ToString();
       }
-      return nrs;
+      return nextRunString;
     }
 
     public void placeHoldOnScheduledUpdate(string AppName, int secondsToWait)
@@ -223,8 +223,7 @@ namespace QBWebConnector
     public void runScheduler()
     {
 		// fetching periodical web services based upon next to run time in seconds.
-		string[,] webserviceinfo = new string[100, 2];
-		webserviceinfo = GetWSListSortedByNextRun();
+		string[,] webserviceinfo = GetWSListSortedByNextRun();
 		for (int i = 1; i <= Convert.ToInt32(webserviceinfo[0, 1].ToString()); i++)
 		{
 			if (webserviceinfo.GetValue(i, 0) != null)
@@ -238,16 +237,16 @@ namespace QBWebConnector
 
 		// calculate the necessary interval before the next web service needs to be run.
 		webserviceinfo = rm.getSchedDataFromRegistryToArray();
-		bool flag = false;
+		bool anyScheduled = false;
 		for (int i = 1; i <= Convert.ToInt32(webserviceinfo[0, 1].ToString()); i++)
 		{
 			if (webserviceinfo.GetValue(i, 0) != null)
 			{
-				flag = true;
+				anyScheduled = true;
 				break;
 			}
 		}
-		if (flag == true)
+		if (anyScheduled)
 		{
 			// sort by next run time
 			webserviceinfo = SortArrayAscByNextRun(webserviceinfo);
@@ -284,8 +283,8 @@ namespace QBWebConnector
 
 					int interval = Convert.ToInt32(lastUpdateWS.Interval);
 					int now = UtilityManager.secondSinceEpoc(DateTime.Now);
-					int sd = lastUpdateWS.SecondsToWait == null ? 0 : Convert.ToInt32(lastUpdateWS.SecondsToWait);
-					int nextrun = sd <= 0 ? now + interval : sd > interval ? now + sd : now + interval;
+					int secondsToWait = lastUpdateWS.SecondsToWait == null ? 0 : Convert.ToInt32(lastUpdateWS.SecondsToWait);
+					int nextrun = secondsToWait <= 0 ? now + interval : secondsToWait > interval ? now + secondsToWait : now + interval;
 
 					string nextrunDate = CalculateNextRunString(nextrun);
 
@@ -332,11 +331,11 @@ namespace QBWebConnector
         pwMgr = new PasswordManager("QBWebConnector", "2.2");
       }
 		
-      string p = null;
+      string password = null;
       try
       {
         // try to get password without any prompt and any exception
-        p = pwMgr.getPassword(wsName, false);
+        password = pwMgr.getPassword(wsName, false);
       }
       catch (Exception e)
       {
@@ -344,10 +343,10 @@ namespace QBWebConnector
         notify(wsName, e.Message);
         lblstatusChanged(e.Message);
       }
-      bool pw_ok = (p != null && p != "");
+      bool pw_ok = (password != null && password != "");
       if(!pw_ok)
       {
-        string msg = MM.GetMessage(MM.ErrorCodes.PasswordRequired, wsName.ToString());
+        string msg = MM.GetMessage(MM.ErrorCodes.PasswordRequired, wsName);
         global::Logger.QBWCLogger.Instance.LogError(1000 + (int)MM.ErrorCodes.PasswordRequired, msg);
         notify(wsName, msg);
         Logger.getLogger().log("UpdateThisScheduledApp()", msg);
@@ -376,24 +375,23 @@ namespace QBWebConnector
 		setEveryMinInUI(wsName, interval);
 
 		int now = UtilityManager.secondSinceEpoc(DateTime.Now);
-		int sd = ws.SecondsToWait == null ? 0 : Convert.ToInt32(ws.SecondsToWait);
-		int nextrun = sd <= 0 ? now + interval : now + sd;
+		int secondsToWait = ws.SecondsToWait == null ? 0 : Convert.ToInt32(ws.SecondsToWait);
+		int nextrun = secondsToWait <= 0 ? now + interval : now + secondsToWait;
 
 		ws.SecondsToWait = "0";
 		ws.LastRun = now.ToString();
 		ws.NextRun = nextrun.ToString();
 
-		string nextrunDate = CalculateLastRunString(now);
-		string lastrunDate = CalculateNextRunString(nextrun);
+		string lastrunDate = CalculateLastRunString(now);
+		string nextrunDate = CalculateNextRunString(nextrun);
 		string lastresult = ws.Slr;
 
-		setStatus(wsName, nextrunDate, lastresult, lastrunDate);
+		setStatus(wsName, lastrunDate, lastresult, nextrunDate);
 	}
 
 	private string[,] GetWSListSortedByNextRun()
 	{
-		string[,] webservice = new string[100, 2];
-		webservice = rm.getSchedDataFromRegistryToArray();
+		string[,] webservice = rm.getSchedDataFromRegistryToArray();
 		webservice = SortArrayAscByNextRun(webservice);
 		return webservice;
 	}
@@ -409,12 +407,12 @@ namespace QBWebConnector
 				if (Convert.ToInt32(myArray[i-1, 1]) > Convert.ToInt32(myArray[i, 1]))
 				{
 					// Swap
-					long temp = Convert.ToInt32(myArray[i-1, 1]);
-					string temp1 = myArray[i-1, 0].ToString();
+					long nextRun = Convert.ToInt32(myArray[i-1, 1]);
+					string name = myArray[i-1, 0].ToString();
 					myArray[i-1, 1] = myArray[i, 1];
 					myArray[i-1, 0] = myArray[i, 0];
-					myArray[i, 1] = temp.ToString();
-					myArray[i, 0] = temp1;
+					myArray[i, 1] = nextRun.ToString();
+					myArray[i, 0] = name;
 
 				}
 			}
