@@ -29,8 +29,6 @@ namespace QBWebConnector
         public virtual string BuildDataExtAddRqXML(string QBVer, string ownerID,
                                  string dextName, string dextValue)
         {
-            string cmpRqXMLStr = "";
-
             System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
             System.Xml.XmlElement RqEnvelope = BuildRqEnvelope(doc, QBVer);
 
@@ -41,8 +39,8 @@ namespace QBWebConnector
             XmlElement dataExtadd = doc.CreateElement("DataExtAdd");
             dataExtAddRq.AppendChild(dataExtadd);
 
-            XmlElement FileID = doc.CreateElement("OwnerID");
-            dataExtadd.AppendChild(FileID).InnerText = ownerID.ToString();
+            XmlElement OwnerID = doc.CreateElement("OwnerID");
+            dataExtadd.AppendChild(OwnerID).InnerText = ownerID.ToString();
 
             XmlElement DataExtName = doc.CreateElement("DataExtName");
             dataExtadd.AppendChild(DataExtName).InnerText = dextName;
@@ -53,9 +51,7 @@ namespace QBWebConnector
             XmlElement DataExtValue = doc.CreateElement("DataExtValue");
             dataExtadd.AppendChild(DataExtValue).InnerText = dextValue;
 
-            cmpRqXMLStr = doc.OuterXml;
-
-            return cmpRqXMLStr;
+            return doc.OuterXml;
         }
 
 
@@ -65,8 +61,6 @@ namespace QBWebConnector
         /// </summary>
         public virtual string BuildDataExtDefAddRqXML(string QBVer, string ownerID, string dextName)
         {
-            string cmpRqXMLStr = "";
-
             System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
             System.Xml.XmlElement RqEnvelope = BuildRqEnvelope(doc, QBVer);
 
@@ -77,8 +71,8 @@ namespace QBWebConnector
             XmlElement dataExtDefAdd = doc.CreateElement("DataExtDefAdd");
             dataExtDefAddRq.AppendChild(dataExtDefAdd);
 
-            XmlElement FileID = doc.CreateElement("OwnerID");
-            dataExtDefAdd.AppendChild(FileID).InnerText = ownerID.ToString();
+            XmlElement OwnerID = doc.CreateElement("OwnerID");
+            dataExtDefAdd.AppendChild(OwnerID).InnerText = ownerID.ToString();
 
             XmlElement DataExtName = doc.CreateElement("DataExtName");
             dataExtDefAdd.AppendChild(DataExtName).InnerText = dextName;
@@ -89,15 +83,11 @@ namespace QBWebConnector
             XmlElement AssignToObject = doc.CreateElement("AssignToObject");
             dataExtDefAdd.AppendChild(AssignToObject).InnerText = "Company";
 
-            cmpRqXMLStr = doc.OuterXml;
-
-            return cmpRqXMLStr;
+            return doc.OuterXml;
         }
 
         public virtual string BuildDataExtDefQueryRqXML(string QBVer, string ownerID)
         {
-            string cmpRqXMLStr = "";
-
             System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
 
             System.Xml.XmlElement RqEnvelope = BuildRqEnvelope(doc, QBVer);
@@ -110,8 +100,7 @@ namespace QBWebConnector
             XmlElement OwnerID = doc.CreateElement("OwnerID");
             DataExtDefQueryRq.AppendChild(OwnerID).InnerText = ownerID;
 
-            cmpRqXMLStr = doc.OuterXml;
-            return cmpRqXMLStr;
+            return doc.OuterXml;
 
         }
 
@@ -122,7 +111,6 @@ namespace QBWebConnector
         /// </summary>
         public virtual string BuildDataExtDelRqXML(string QBVer, string ownerID)
         {
-            string cmpRqXMLStr = "";
             System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
             System.Xml.XmlElement RqEnvelope = BuildRqEnvelope(doc, QBVer);
 
@@ -134,8 +122,8 @@ namespace QBWebConnector
 
             dataExtDelRq.SetAttribute("requestID", "1");
 
-            XmlElement FileID = doc.CreateElement("OwnerID");
-            dataExtdel.AppendChild(FileID).InnerText = ownerID;
+            XmlElement OwnerID = doc.CreateElement("OwnerID");
+            dataExtdel.AppendChild(OwnerID).InnerText = ownerID;
 
             XmlElement DataExtName = doc.CreateElement("DataExtName");
             dataExtdel.AppendChild(DataExtName).InnerText = "FileID";
@@ -143,9 +131,7 @@ namespace QBWebConnector
             XmlElement OtherDataExtType = doc.CreateElement("OtherDataExtType");
             dataExtdel.AppendChild(OtherDataExtType).InnerText = "Company";
 
-            cmpRqXMLStr = doc.OuterXml;
-
-            return cmpRqXMLStr;
+            return doc.OuterXml;
         }
 
         /// <summary>
@@ -155,35 +141,31 @@ namespace QBWebConnector
         public virtual string BuildDataExtModRqXML(string QBVer, string ownerID,
                                 string dextName, string dextValue)
         {
-            string cmpRqXMLStr = "";
-
             System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
             System.Xml.XmlElement RqEnvelope = BuildRqEnvelope(doc, QBVer);
 
-            XmlElement dataExtAddRq = doc.CreateElement("DataExtModRq");
-            RqEnvelope.AppendChild(dataExtAddRq);
+            XmlElement dataExtModRq = doc.CreateElement("DataExtModRq");
+            RqEnvelope.AppendChild(dataExtModRq);
 
-            dataExtAddRq.SetAttribute("requestID", "1");
+            dataExtModRq.SetAttribute("requestID", "1");
 
 
-            XmlElement dataExtadd = doc.CreateElement("DataExtMod");
-            dataExtAddRq.AppendChild(dataExtadd);
+            XmlElement dataExtMod = doc.CreateElement("DataExtMod");
+            dataExtModRq.AppendChild(dataExtMod);
 
-            XmlElement FileID = doc.CreateElement("OwnerID");
-            dataExtadd.AppendChild(FileID).InnerText = ownerID.ToString();
+            XmlElement OwnerID = doc.CreateElement("OwnerID");
+            dataExtMod.AppendChild(OwnerID).InnerText = ownerID.ToString();
 
             XmlElement DataExtName = doc.CreateElement("DataExtName");
-            dataExtadd.AppendChild(DataExtName).InnerText = dextName;
+            dataExtMod.AppendChild(DataExtName).InnerText = dextName;
 
             XmlElement OtherDataExtType = doc.CreateElement("OtherDataExtType");
-            dataExtadd.AppendChild(OtherDataExtType).InnerText = "Company";
+            dataExtMod.AppendChild(OtherDataExtType).InnerText = "Company";
 
             XmlElement DataExtValue = doc.CreateElement("DataExtValue");
-            dataExtadd.AppendChild(DataExtValue).InnerText = dextValue;
+            dataExtMod.AppendChild(DataExtValue).InnerText = dextValue;
 
-            cmpRqXMLStr = doc.OuterXml;
-
-            return cmpRqXMLStr;
+            return doc.OuterXml;
         }
 
         /// <summary>
@@ -191,8 +173,6 @@ namespace QBWebConnector
         /// </summary>
         public virtual string BuildCompanyQueryRqXML(string QBVer, string ownerID)
         {
-            string cmpRqXMLStr = "";
-
             System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
 
             System.Xml.XmlElement RqEnvelope = BuildRqEnvelope(doc, QBVer);
@@ -202,11 +182,10 @@ namespace QBWebConnector
             RqEnvelope.AppendChild(CQRq);
             CQRq.SetAttribute("requestID", "1");
 
-            XmlElement FileID = doc.CreateElement("OwnerID");
-            CQRq.AppendChild(FileID).InnerText = ownerID;
+            XmlElement OwnerID = doc.CreateElement("OwnerID");
+            CQRq.AppendChild(OwnerID).InnerText = ownerID;
 
-            cmpRqXMLStr = doc.OuterXml;
-            return cmpRqXMLStr;
+            return doc.OuterXml;
         }
 
         /// <summary>
@@ -215,7 +194,6 @@ namespace QBWebConnector
         /// </summary>
         public virtual string BuildDataCountQuery(string QBVer, string request)
         {
-            string requestcountXMLStr = "";
             System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
             System.Xml.XmlElement RqEnvelope = BuildRqEnvelope(doc, QBVer);
 
@@ -224,9 +202,7 @@ namespace QBWebConnector
 
             RqEnvelope.AppendChild(IR);
 
-            requestcountXMLStr = doc.OuterXml;
-
-            return requestcountXMLStr;
+            return doc.OuterXml;
         }
 
         /// <summary>
@@ -246,8 +222,6 @@ namespace QBWebConnector
                 // "CustomerQueryRs". Every "Rq" in the name is replaced.
                 string res = request.Replace("Rq", "Rs");
                 nodeList = doc.GetElementsByTagName(res);
-
-                StringBuilder statusStrBld = new StringBuilder();
 
                 XmlAttributeCollection attributeCollection = nodeList.Item(0).Attributes;
                 XmlNode statusCodeAttrib = attributeCollection.GetNamedItem("retCount");
@@ -280,8 +254,6 @@ namespace QBWebConnector
 
             if (nodeList.Count == 1)
             {
-                StringBuilder statusStrBld = new StringBuilder();
-
                 XmlAttributeCollection attributeCollection = nodeList.Item(0).Attributes;
                 XmlNode statusCodeAttrib = attributeCollection.GetNamedItem("statusCode");
                 statusCode = Convert.ToInt32(statusCodeAttrib.Value);
@@ -291,9 +263,6 @@ namespace QBWebConnector
 
                 XmlNode statusMessageAttrib = attributeCollection.GetNamedItem("statusMessage");
                 statusMessage = statusMessageAttrib.Value;
-
-                statusStrBld.AppendFormat("statusCode = {0}, statusSeverity = {1}, statusMessage = {2}",
-                                            statusCode, statusSeverity, statusMessage);
             }
             return statusCode;
         }
@@ -341,7 +310,7 @@ namespace QBWebConnector
                     string lname = null;
                     foreach (System.Xml.XmlNode thisChildNode in childnodelist)
                     {
-                        lname = thisChildNode.Name.ToString().ToUpper().Trim();
+                        lname = thisChildNode.Name.ToUpper().Trim();
                         if (lname.Equals("OWNERID") == true)
                         {
                             string value = thisChildNode.InnerText;
@@ -414,7 +383,7 @@ namespace QBWebConnector
                                 // relative order.
                                 nav.MoveToNext();
                                 nav.MoveToNext();
-                                value = nav.Value.Trim() as string;
+                                value = nav.Value.Trim();
                                 moved = nav.MoveToNext();
                                 continue;
                             }
@@ -465,7 +434,7 @@ namespace QBWebConnector
                         string lname = null;
                         foreach (System.Xml.XmlNode thisChildNode in childnodelist)
                         {
-                            lname = thisChildNode.Name.ToString().ToUpper().Trim();
+                            lname = thisChildNode.Name.ToUpper().Trim();
                             if (lname.ToUpper().Equals("DATAEXTNAME") == true)
                             {
                                 string value = thisChildNode.InnerText;
@@ -509,7 +478,6 @@ namespace QBWebConnector
 
                 if (nodeList.Count == 1)
                 {
-                    StringBuilder statusStrBld = new StringBuilder();
                     XmlAttributeCollection attributeCollection = nodeList.Item(0).Attributes;
 
                     XmlNode statusCodeAttrib = attributeCollection.GetNamedItem("statusCode");
@@ -540,12 +508,12 @@ namespace QBWebConnector
                             {
                                 if (thisChildNode.Name.Equals("MajorVersion"))
                                 {
-                                    versionStr = thisChildNode.InnerText.ToString();
+                                    versionStr = thisChildNode.InnerText;
                                     qbXMLVers[0] = Convert.ToInt32(versionStr);
                                 }
                                 else if (thisChildNode.Name.Equals("MinorVersion"))
                                 {
-                                    versionStr = thisChildNode.InnerText.ToString();
+                                    versionStr = thisChildNode.InnerText;
                                     qbXMLVers[1] = Convert.ToInt32(versionStr);
                                 }
                             }
@@ -584,7 +552,6 @@ namespace QBWebConnector
 
                 if (nodeList.Count == 1)
                 {
-                    StringBuilder statusStrBld = new StringBuilder();
                     XmlAttributeCollection attributeCollection = nodeList.Item(0).Attributes;
 
                     XmlNode statusCodeAttrib = attributeCollection.GetNamedItem("statusCode");
@@ -612,7 +579,7 @@ namespace QBWebConnector
                             {
                                 if (thisChildNode.Name.Equals("CompanyName") == true)
                                 {
-                                    companyName = thisChildNode.InnerText.ToString();
+                                    companyName = thisChildNode.InnerText;
                                     break;
                                 }
                             }
@@ -625,7 +592,6 @@ namespace QBWebConnector
                 nodeList = doc.GetElementsByTagName("HostQueryRs");
                 if (nodeList.Count == 1)
                 {
-                    StringBuilder statusStrBld = new StringBuilder();
                     XmlAttributeCollection attributeCollection = nodeList.Item(0).Attributes;
 
                     XmlNode statusCodeAttrib = attributeCollection.GetNamedItem("statusCode");
@@ -656,7 +622,7 @@ namespace QBWebConnector
                                 {
                                     // The last SupportedQBXMLVersion child wins, because the loop
                                     // does not stop at the first match.
-                                    qbXMLver = thisChildNode.InnerText.ToString();
+                                    qbXMLver = thisChildNode.InnerText;
                                 }
                             }
                         }
@@ -807,8 +773,8 @@ namespace QBWebConnector
                 qbXMLMsgsRq.AppendChild(CompanyQRq);
                 CompanyQRq.SetAttribute("requestID", "1");
 
-                XmlElement FileID = doc.CreateElement("OwnerID");
-                CompanyQRq.AppendChild(FileID).InnerText = ownerID;
+                XmlElement OwnerID = doc.CreateElement("OwnerID");
+                CompanyQRq.AppendChild(OwnerID).InnerText = ownerID;
 
                 XmlElement PrefQRq = doc.CreateElement("PreferencesQueryRq");
                 qbXMLMsgsRq.AppendChild(PrefQRq);
@@ -887,8 +853,8 @@ namespace QBWebConnector
                 qbXMLMsgsRq.AppendChild(CompanyQRq);
                 CompanyQRq.SetAttribute("requestID", "1");
 
-                XmlElement FileID = doc.CreateElement("OwnerID");
-                CompanyQRq.AppendChild(FileID).InnerText = ownerID;
+                XmlElement OwnerID = doc.CreateElement("OwnerID");
+                CompanyQRq.AppendChild(OwnerID).InnerText = ownerID;
 
                 hcpRqXMLStr = doc.OuterXml;
             }
