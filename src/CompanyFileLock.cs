@@ -378,11 +378,11 @@ namespace QBWebConnector
         }
         private int Parse_DataExtModRsXML(string response)
         {
-            String objectRetType = null;                           // what is the retType of the object in an error?
+            String statusSeverity = null;
             String statusMessage = null;
 
             IXMLHandler hnd = XMLHandlerFactory.GetHandler(qbType);
-            Int32 statusCode = hnd.ParseDataExtModRsXMLGetStatusCode(response, ref objectRetType, ref statusMessage);
+            Int32 statusCode = hnd.ParseDataExtModRsXMLGetStatusCode(response, ref statusSeverity, ref statusMessage);
 
             // Any non-zero status is treated as a failure to write the lock.
             if (statusCode != 0)
@@ -392,11 +392,11 @@ namespace QBWebConnector
         }
         private int Parse_DataExtAddRsXML(string response)
         {
-            String objectRetType = null;                           // what is the retType of the object in an error?
+            String statusSeverity = null;
             String statusMessage = null;
 
             IXMLHandler hnd = XMLHandlerFactory.GetHandler(qbType);
-            Int32 statusCode = hnd.ParseDataExtAddRsXMLGetStatusCode(response, ref objectRetType, ref statusMessage);
+            Int32 statusCode = hnd.ParseDataExtAddRsXMLGetStatusCode(response, ref statusSeverity, ref statusMessage);
 
             if (statusCode == 0 || statusCode == 3180 || statusCode == 20036)
                 return statusCode;
