@@ -23,7 +23,7 @@ namespace Interface.SessionManager
         Guid NewSession(string appID, string appName, string companyFile);
         Guid NewSession(string appID, string appName, string companyFile, QBFileMode mode);
         Guid NewSession(string appID, string appName, string companyFile, QBFileMode mode, int authFlags);
-        Guid NewSession(string appID, string appName, string companyFile, QBFileMode mode, int authFlags, string PersonalDataPref, string IsReadyOnly, string UnattendedModePref);
+        Guid NewSession(string appID, string appName, string companyFile, QBFileMode mode, int authFlags, string PersonalDataPref, string IsReadOnly, string UnattendedModePref);
         string GetCurrentCompanyFileName(string sessid);
         ISession GetSession(string sessid);
         bool IsValidSessionID(string sessid);

@@ -197,8 +197,8 @@ namespace QBWebConnector
 		{
 			string companyFile = "";
 			String xmlPayload = rp.POSServers(false);
-			IXMLHandler pFileINI = XMLHandlerFactory.GetHandler("QBPOS");
-			String[] posServers = pFileINI.ParseServersXML(xmlPayload);
+			IXMLHandler xmlHandler = XMLHandlerFactory.GetHandler("QBPOS");
+			String[] posServers = xmlHandler.ParseServersXML(xmlPayload);
 			POSServerSelect frmSelect = new POSServerSelect(posServers);
 			if(frmSelect.ShowDialog() == DialogResult.OK)
 				companyFile = frmSelect.getCFN();
@@ -269,7 +269,7 @@ namespace QBWebConnector
 
       // Registry
       // Created when missing; flushed rather than closed, as RegistryManager does.
-      RegistryKey rk = Registry.CurrentUser.CreateSubKey("Software\\Intuit\\QBWebConnector");
+      RegistryKey rk = Registry.CurrentUser.CreateSubKey(RegistryManager.ProgKeyPath);
       rk.SetValue("QBWCSessionManager", myChannel.GetUrlsForUri("QBWCSessionManager"));
       rk.Flush();
 
@@ -279,7 +279,7 @@ namespace QBWebConnector
     {
       if (remoteObject != null) RemotingServices.Disconnect(this);
 
-      RegistryKey rk = Registry.CurrentUser.OpenSubKey("Software\\Intuit\\QBWebConnector", true);
+      RegistryKey rk = Registry.CurrentUser.OpenSubKey(RegistryManager.ProgKeyPath, true);
       rk.DeleteValue("QBWCSessionManager", false);
       
     }
@@ -315,10 +315,10 @@ namespace QBWebConnector
       return guid;
     }
 
-    public Guid NewSession(string appID, string appName, string companyFile, QBFileMode mode, int authFlags, string PersonalDataPref, string IsReadyOnly, string UnattendedModePref)
+    public Guid NewSession(string appID, string appName, string companyFile, QBFileMode mode, int authFlags, string PersonalDataPref, string IsReadOnly, string UnattendedModePref)
     {
       Guid guid = Guid.NewGuid();
-      ISession sess = new QBSession(appID, appName, companyFile, mode, authFlags, PersonalDataPref, IsReadyOnly, UnattendedModePref);
+      ISession sess = new QBSession(appID, appName, companyFile, mode, authFlags, PersonalDataPref, IsReadOnly, UnattendedModePref);
       SessionTable.Add(guid, sess);
       return guid;
     }
