@@ -51,9 +51,7 @@ namespace QBWebConnector
             paramString = paramString + "&sessionID=" + WebUtility.UrlEncode(sessionID);
 
 
-            String serviceURLFinal = serviceURL;
-
-            string ret = CallTheService(serviceURLFinal, "GET", paramString);
+            string ret = CallTheService(serviceURL, "GET", paramString);
 
             //Parsing the response
             string[] respArray = rh.ParseRestResponseXML(ret);
@@ -69,9 +67,7 @@ namespace QBWebConnector
             paramString = paramString + "&reason=" + WebUtility.UrlEncode(reason);
 
 
-            String serviceURLFinal = serviceURL;
-
-            string ret = CallTheService(serviceURLFinal, "GET", paramString);
+            string ret = CallTheService(serviceURL, "GET", paramString);
 
             //Parsing the response
             string[] respArray = rh.ParseRestResponseXML(ret);
@@ -84,9 +80,7 @@ namespace QBWebConnector
             String paramString = "wcTicket=" + WebUtility.UrlEncode(wcTicket);
 
 
-            String serviceURLFinal = serviceURL;
-
-            string ret = CallTheService(serviceURLFinal, "GET", paramString);
+            string ret = CallTheService(serviceURL, "GET", paramString);
 
             //Parsing the response
             string[] respArray = rh.ParseRestResponseXML(ret);
@@ -99,9 +93,7 @@ namespace QBWebConnector
             String paramString = "";
 
 
-            String serviceURLFinal = serviceURL;
-
-            string ret = CallTheService(serviceURLFinal, "GET", paramString);
+            string ret = CallTheService(serviceURL, "GET", paramString);
 
             //Parsing the response
             string[] respArray = rh.ParseRestResponseXML(ret);
@@ -114,9 +106,7 @@ namespace QBWebConnector
             String paramString = "strVersion=" + WebUtility.UrlEncode(productVersion);
 
 
-            String serviceURLFinal = serviceURL;
-
-            string ret = CallTheService(serviceURLFinal, "GET", paramString);
+            string ret = CallTheService(serviceURL, "GET", paramString);
 
             //Parsing the response
             string[] respArray = rh.ParseRestResponseXML(ret);
@@ -131,13 +121,11 @@ namespace QBWebConnector
         {
 
             String serviceURL = rest_authenticateURL;
-            String serviceURLFinal = serviceURL;
-
-            String paramString = "strUserName=" + WebUtility.UrlEncode(userName); ;
+            String paramString = "strUserName=" + WebUtility.UrlEncode(userName);
             paramString = paramString + "&strPassword=" + WebUtility.UrlEncode(password);
 
 
-            string ret = CallTheService(serviceURLFinal, "POST", paramString);
+            string ret = CallTheService(serviceURL, "POST", paramString);
 
             //Parsing the response
             string[] respArray = rh.ParseRestResponseXML(ret);            
@@ -158,9 +146,7 @@ namespace QBWebConnector
             String serviceURL = rest_connectionErrorURL;
             String paramString = "ticket=" + WebUtility.UrlEncode(ticket) + "&hresult=" + WebUtility.UrlEncode(hresult) + "&message=" + WebUtility.UrlEncode(message);
 
-            String serviceURLFinal = serviceURL;
-
-            string ret = CallTheService(serviceURLFinal, "GET", paramString);
+            string ret = CallTheService(serviceURL, "GET", paramString);
 
             //Parsing the response
             string[] respArray = rh.ParseRestResponseXML(ret);
@@ -176,9 +162,7 @@ namespace QBWebConnector
 
             String paramString = "ticket=" + WebUtility.UrlEncode(ticket) + "&strHCPResponse=" + WebUtility.UrlEncode(strHCPResponse) + "&strCompanyFileName=" + WebUtility.UrlEncode(strCompanyFileName) + "&Country=" + WebUtility.UrlEncode(Country) + "&qbXMLMajorVers=" + qbXMLMajorVers + "&qbXMLMinorVers=" + qbXMLMinorVers;
 
-            String serviceURLFinal = serviceURL;
-
-            string ret = CallTheService(serviceURLFinal, "POST", paramString);
+            string ret = CallTheService(serviceURL, "POST", paramString);
 
             //Parsing the response
             string[] respArray = rh.ParseRestResponseXML(ret);
@@ -191,9 +175,7 @@ namespace QBWebConnector
             String serviceURL = rest_receiveResponseXMLURL;
             String paramString = "ticket=" + WebUtility.UrlEncode(ticket) + "&response=" + WebUtility.UrlEncode(response) + "&hresult=" + WebUtility.UrlEncode(hresult) + "&message=" + WebUtility.UrlEncode(message);
 
-            String serviceURLFinal = serviceURL;
-
-            string ret = CallTheService(serviceURLFinal, "POST", paramString);
+            string ret = CallTheService(serviceURL, "POST", paramString);
 
             //Parsing the response
             string[] respArray = rh.ParseRestResponseXML(ret);
@@ -210,9 +192,7 @@ namespace QBWebConnector
             String serviceURL = rest_getLastErrorURL;
             String paramString = "ticket=" + WebUtility.UrlEncode(ticket);
 
-            String serviceURLFinal = serviceURL;
-
-            string ret = CallTheService(serviceURLFinal, "GET", paramString);
+            string ret = CallTheService(serviceURL, "GET", paramString);
 
             //Parsing the response
             string[] respArray = rh.ParseRestResponseXML(ret);
@@ -225,9 +205,7 @@ namespace QBWebConnector
             String serviceURL = rest_closeConnectionURL;
             String paramString = "ticket=" + WebUtility.UrlEncode(ticket);
 
-            String serviceURLFinal = serviceURL;
-
-            string ret = CallTheService(serviceURLFinal, "GET", paramString);
+            string ret = CallTheService(serviceURL, "GET", paramString);
 
             //Parsing the response
             string[] respArray = rh.ParseRestResponseXML(ret);
@@ -247,7 +225,7 @@ namespace QBWebConnector
 
             // The verb is matched case-insensitively. Any verb other than GET or POST matches
             // neither branch and returns an empty string.
-            if (verb.ToString().ToUpper().Equals("GET"))
+            if (verb.ToUpper().Equals("GET"))
             {
                 HttpWebRequest request = null;
                 HttpWebResponse response = null;
@@ -303,7 +281,7 @@ namespace QBWebConnector
                 }
             }
 
-            if (verb.ToString().ToUpper().Equals("POST"))
+            if (verb.ToUpper().Equals("POST"))
             {
                 try
                 {
@@ -610,7 +588,7 @@ namespace QBWebConnector
                 nav.MoveToFirstChild();
                 // Comments ahead of the root element are passed over, so the switch sees the root
                 // itself.
-                while (nav.NodeType.ToString() == "Comment")
+                while (nav.NodeType == XPathNodeType.Comment)
                     nav.MoveToNext();
             }
 
@@ -619,7 +597,7 @@ namespace QBWebConnector
             int i = 0;
             while (hasNode)
             {
-                while (nav.NodeType.ToString() == "Comment")
+                while (nav.NodeType == XPathNodeType.Comment)
                     nav.MoveToNext();
 
                 switch (nav.LocalName)
