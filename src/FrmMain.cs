@@ -62,7 +62,7 @@ namespace QBWebConnector
                     String errorMessage = QBWCCommon.MM.GetMessage(QBWCCommon.MM.ErrorCodes.QBWC1033_ERROR_LOADING_DATABASE) + "\r\n\r\nException: " + exception.Message;
 
                     global::Logger.QBWCLogger.Instance.LogFatalError(1033, errorMessage + exception, "OnStartUp", @"c:\QBWC_syncfusion\QBWebConnector\image\tools\QBWebConnector\QBWebConnector\FrmMain.cs", 66);
-                    QBWCCommon.MM.ShowError(errorMessage.ToString(), QBWCCommon.MM.Buttons.BUTTON_OK, QBWCCommon.MM.Icons.ERROR);
+                    QBWCCommon.MM.ShowError(errorMessage, QBWCCommon.MM.Buttons.BUTTON_OK, QBWCCommon.MM.Icons.ERROR);
 
                     Application.ExitThread();
                 }
@@ -107,9 +107,7 @@ namespace QBWebConnector
             }
             catch (FileNotFoundException fnf)
             {
-                String msg = null;
-
-                msg = QBWCCommon.MM.GetMessage(QBWCCommon.MM.ErrorCodes.QBWC1005_ERROR_INITIALIZING_LOG_FILE) + "\n\n\n";
+                String msg = QBWCCommon.MM.GetMessage(QBWCCommon.MM.ErrorCodes.QBWC1005_ERROR_INITIALIZING_LOG_FILE) + "\n\n\n";
 
                 msg += "Trace dump date/time: " + DateTime.Now.ToLongDateString() + " - " + DateTime.Now.ToShortTimeString() + "\n\n";
 
@@ -131,9 +129,7 @@ namespace QBWebConnector
             }
             catch (Exception)
             {
-                String msg = null;
-
-                msg = QBWCCommon.MM.GetMessage(QBWCCommon.MM.ErrorCodes.QBWC1085_LOG_NOT_GENERATED) + "\n\n\n";
+                String msg = QBWCCommon.MM.GetMessage(QBWCCommon.MM.ErrorCodes.QBWC1085_LOG_NOT_GENERATED) + "\n\n\n";
 
                 global::Logger.QBWCLogger.Instance.LogError(1005, msg, "initLogFile", @"c:\QBWC_syncfusion\QBWebConnector\image\tools\QBWebConnector\QBWebConnector\FrmMain.cs", 128); 
                 QBWCCommon.MM.ShowInformation(msg, QBWCCommon.MM.Buttons.BUTTON_OK, QBWCCommon.MM.Icons.INFORMATION);
