@@ -1072,14 +1072,14 @@ namespace QBWebConnector
             {
                 return;
             }
-            string coNameInQBFile = ws.Slr;
+            string shortLastResult = ws.Slr;
             string longLastResult = ws.Llr;
             string homePage = ws.AppSupport;
             string appVersion = ws.AppVersion;
 
             ShowLastResult result  = new ShowLastResult();
             result.Owner = this;
-			result.set_lastResultWindow(appVersion, appName, homePage, coNameInQBFile, longLastResult);
+			result.set_lastResultWindow(appVersion, appName, homePage, shortLastResult, longLastResult);
             result.Show();
         }
 

@@ -52,7 +52,7 @@ namespace QBWebConnector
 
     private void btnContactApplicationSupport_Click(object sender, RoutedEventArgs e)
     {
-      if (AppSupportURL.ToString().Trim().Equals("")) {
+      if (AppSupportURL.Trim().Equals("")) {
         System.Windows.MessageBox.Show("No support url available at this time");
         return;
       }
