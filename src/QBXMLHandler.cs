@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Xml;
-using System.Text;
 using Logger;
 using System.Xml.XPath;
 

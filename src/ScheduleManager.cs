@@ -81,8 +81,7 @@ namespace QBWebConnector
       string lastRunString = "";
       if(lastRun>0)
       {
-        DateTime t0 = new DateTime(2000,1,1,12,0,0,0);
-        lastRunString = t0.AddSeconds(lastRun).ToString();
+        lastRunString = UtilityManager.Epoch.AddSeconds(lastRun).ToString();
       }
       return lastRunString;
     }
@@ -92,8 +91,7 @@ namespace QBWebConnector
       string nextRunString = "";
       if (nextRun > 0)
       {
-        DateTime t0 = new DateTime(2000, 1, 1, 12, 0, 0, 0);
-        nextRunString = t0.AddSeconds(nextRun).ToString();
+        nextRunString = UtilityManager.Epoch.AddSeconds(nextRun).ToString();
       }
       return nextRunString;
     }
